@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LoadingScreen : ScreenBase 
+{
+
+	protected override string GetAnimName ()
+	{
+		return "start";
+	}
+
+}

@@ -1,0 +1,126 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class Triangulator 
+{
+	private List<Vector2> m_points = new List<Vector2>();
+
+	public Triangulator (Vector2[] points) {
+		m_points = new List<Vector2>(points);
+	}
+
+	public int[] Triangulate() {
+		List<int> indices = new List<int>();
+		
+		int n = m_points.Count;
+		if (n < 3)
+			return indices.ToArray();
+		
+		int[] V = new int[n];
+		// The winding is made consistent first, so the clipping test can assume one orientation.
+		if (Area() > 0) {
+			for (int v = 0; v < n; v++)
+				V[v] = v;
+		}
+		else {
+			for (int v = 0; v < n; v++)
+				V[v] = (n - 1) - v;
+		}
+		
+		int nv = n;
+		int count = 2 * nv;
+		int m = 0;
+		for (int v = nv - 1; nv > 2; ) {
+			// The counter stops the loop when no ear is found in 2*nv tries, which happens with
+			// self-intersecting input, and returns the triangles found so far.
+			if ((count--) <= 0)
+				return indices.ToArray();
+			
+			int v_plus_one = v;
+			if (nv <= v_plus_one) v_plus_one = 0;    
+			v = v_plus_one + 1;
+			if (nv <= v)
+				v = 0;
+			
+			int v_plus_two = v + 1;
+			if (nv <= v_plus_two)
+				v_plus_two = 0;
+			
+			if (Snip(v_plus_one, v, v_plus_two, nv, V)) {
+				int a = V[v_plus_one];
+				int b = V[v];
+				int c = V[v_plus_two];
+				indices.Add(a);
+				indices.Add(b);
+				indices.Add(c);
+				m++;
+				// The clipped middle vertex is taken out of V by shifting the later vertices down.
+				int s = v;
+				for (int t = v + 1; t < nv; t++)
+				{
+					V[s] = V[t];
+					s++;
+				}
+				nv--;
+				count = 2 * nv;
+			}
+		}
+		
+		// The order is reversed to flip the triangle winding for the renderer.
+		indices.Reverse();
+		return indices.ToArray();
+	}
+
+	private float Area ()
+	{
+		int n = m_points.Count;
+		float A = 0.0f;
+		for (int p = n - 1, q = 0; q < n; p = q++)
+		{
+			Vector2 pval = m_points[p];
+			Vector2 qval = m_points[q];
+			A += pval.x * qval.y - qval.x * pval.y;
+		}
+		return (A * 0.5f);
+	}
+	
+	private bool Snip (int u, int v, int w, int n, int[] V)
+	{
+		int p;
+		Vector2 A = m_points[V[u]];
+		Vector2 B = m_points[V[v]];
+		Vector2 C = m_points[V[w]];
+		// Triangles that are degenerate or concave at this corner are turned down.
+		if (Mathf.Epsilon > (((B.x - A.x) * (C.y - A.y)) - ((B.y - A.y) * (C.x - A.x))))
+			return false;
+		for (p = 0; p < n; p++)
+		{
+			if ((p == u) || (p == v) || (p == w))
+				continue;
+			Vector2 P = m_points[V[p]];
+			if (InsideTriangle(A, B, C, P))
+				return false;
+		}
+		return true;
+	}
+	
+	private bool InsideTriangle (Vector2 A, Vector2 B, Vector2 C, Vector2 P)
+	{
+		float ax, ay, bx, by, cx, cy, apx, apy, bpx, bpy, cpx, cpy;
+		float cCROSSap, bCROSScp, aCROSSbp;
+		
+		ax = C.x - B.x;  ay = C.y - B.y;
+		bx = A.x - C.x;  by = A.y - C.y;
+		cx = B.x - A.x;  cy = B.y - A.y;
+		apx= P.x - A.x;  apy= P.y - A.y;
+		bpx= P.x - B.x;  bpy= P.y - B.y;
+		cpx= P.x - C.x;  cpy= P.y - C.y;
+		
+		aCROSSbp = ax * bpy - ay * bpx;
+		cCROSSap = cx * apy - cy * apx;
+		bCROSScp = bx * cpy - by * cpx;
+		
+		// Points on an edge count as inside, so a vertex lying on an edge blocks the clip.
+		return ((aCROSSbp >= 0.0f) && (bCROSScp >= 0.0f) && (cCROSSap >= 0.0f));
+	}
+}
