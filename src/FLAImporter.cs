@@ -3,11 +3,8 @@ using System.IO;
 using Fla;
 using System.Collections.Generic;
 using System;
-using PTXML;
-using DG.Tweening;
 using System.Linq;
-using UnityEngine.Rendering;
-using TexturePacker;
+using static TexturePacker;
 
 [System.Serializable]
 public class InternalFrame

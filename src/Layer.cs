@@ -111,6 +111,13 @@ public class Layer : MonoBehaviour
 				frame.DectivateFla();
 			}
 		}
+		if (soundFrames.Count != 0)
+		{
+			if (randomize)
+				SoundPlayer.soundPlayer.PlaySoundRandom(gameObject, soundFrames, loader, false);
+			else
+				SoundPlayer.soundPlayer.PlaySounds(gameObject, soundFrames, loader, false);
+		}
 	}
 
 	public class Elem

@@ -93,7 +93,8 @@ public class SoundPlayer : MonoBehaviour
 	#endregion Music
 	private void Start()
 	{
-		PlayMusic();
+		if (Profile.Get.Music)
+			PlayMusic();
 	}
 
 	#region Common

@@ -1652,6 +1652,7 @@ namespace Fla
                     {
                         symbolLooping = del.IsSoundLooping(soundsToPlay);
                     }
+                    SoundPlayer.soundPlayer.PlaySoundRandom(gameObject, soundsToPlay, loader, symbolLooping);
                 }
             }
         }
@@ -2000,6 +2001,7 @@ namespace Fla
 
             if (soundsToPlay.Count != 0)
             {
+                SoundPlayer.soundPlayer.PlaySoundRandom(gameObject, soundsToPlay, loader, false);
             }
             soundLayers = s;
         }

@@ -1,0 +1,17 @@
+namespace Fla
+{
+    /// <summary>
+    /// Two values handed back together, such as a packed sprite and the atlas that holds it.
+    /// </summary>
+    public class Pair<T1, T2>
+    {
+        public T1 First;
+        public T2 Second;
+
+        public Pair(T1 first, T2 second)
+        {
+            First = first;
+            Second = second;
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class InappTests
+{
+    static InappObject Build(bool storeAnswered)
+    {
+        Environment.SetEnvironmentVariable("PREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        Environment.SetEnvironmentVariable("COUNTRY_CODE", "US");
+        EngineLoop.Reset();
+        AndroidJavaClass.Handler = AndroidSide.Call;
+        AndroidSide.Reset();
+        new GameObject("Profile").AddComponent<Profile>();
+        var inapp = new GameObject("InappObject").AddComponent<InappObject>();
+        if (storeAnswered)
+            Steps();
+        return inapp;
+    }
+
+    static void Steps()
+    {
+        for (int i = 0; i < 3; i++)
+            EngineLoop.Step();
+    }
+
+    // Buys as the game's remove-ads popup does: a successful purchase disables ads.
+    static List<string> Buy(InappObject inapp)
+    {
+        var results = new List<string>();
+        inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack =>
+        {
+            results.Add(pack.ToString());
+            Profile.Get.AdsDisabled = true;
+        }, () => results.Add("failed"));
+        Steps();
+        return results;
+    }
+
+    static List<string> Restore(InappObject inapp)
+    {
+        var results = new List<string>();
+        inapp.RestorePurchase(pack => results.Add(pack.ToString()), () => results.Add("failed"));
+        Steps();
+        return results;
+    }
+
+    [Fact]
+    public void PaidPurchaseDisablesAds()
+    {
+        var inapp = Build(true);
+        AndroidSide.purchasesPaid = true;
+
+        Assert.Equal(new[] { "remove_ads" }, Buy(inapp));
+        Assert.True(Profile.Get.AdsDisabled);
+    }
+
+    [Fact]
+    public void UnpaidPurchaseFails()
+    {
+        var inapp = Build(true);
+
+        Assert.Equal(new[] { "failed" }, Buy(inapp));
+        Assert.False(Profile.Get.AdsDisabled);
+    }
+
+    [Fact]
+    public void RestoreFailsWithNothingAndSucceedsAfterPurchase()
+    {
+        var inapp = Build(true);
+
+        Assert.Equal(new[] { "failed" }, Restore(inapp));
+
+        AndroidSide.purchasesPaid = true;
+        Buy(inapp);
+        Assert.Equal(new[] { "RestorePurchase" }, Restore(inapp));
+    }
+
+    [Fact]
+    public void BuyBeforeTheStoreAnsweredFailsAtOnce()
+    {
+        var inapp = Build(false);
+        AndroidSide.purchasesPaid = true;
+        var results = new List<string>();
+
+        inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack => results.Add(pack.ToString()), () => results.Add("failed"));
+
+        Assert.Equal(new[] { "failed" }, results);
+        Steps();
+        Assert.Equal(new[] { "failed" }, results);
+    }
+}
