@@ -7,8 +7,19 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
 
-public class AdTests
+public class AdTests : IDisposable
 {
+    readonly string country = Environment.GetEnvironmentVariable("COUNTRY_CODE");
+    readonly string prefs = Environment.GetEnvironmentVariable("PREFS_FILE");
+
+    public void Dispose()
+    {
+        NoFill(false, false, false, false);
+        Environment.SetEnvironmentVariable("COUNTRY_CODE", country);
+        File.Delete(Environment.GetEnvironmentVariable("PREFS_FILE"));
+        Environment.SetEnvironmentVariable("PREFS_FILE", prefs);
+    }
+
     static AdObject Build(int group, string country)
     {
         Environment.SetEnvironmentVariable("PREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
@@ -116,6 +127,5 @@ public class AdTests
             Assert.Contains(networks[n], output);
             Assert.Equal(new[] { true }, results);
         }
-        NoFill(false, false, false, false);
     }
 }

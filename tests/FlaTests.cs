@@ -95,7 +95,7 @@ public class FlaTests
         float after = vertices[13].x - vertices[12].x;
         Assert.True(before > 0);
         Assert.Equal(2 * before, after, 3);
-        Assert.Equal(Color.red, colors[12]);
+        Assert.Equal(new Color(1, 0, 0, 1), colors[12]);
         Assert.Equal(Color.white, colors[8]);
     }
 

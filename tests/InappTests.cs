@@ -4,8 +4,19 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class InappTests
+public class InappTests : IDisposable
 {
+    readonly string country = Environment.GetEnvironmentVariable("COUNTRY_CODE");
+    readonly string prefs = Environment.GetEnvironmentVariable("PREFS_FILE");
+
+    public void Dispose()
+    {
+        AndroidSide.Reset();
+        Environment.SetEnvironmentVariable("COUNTRY_CODE", country);
+        File.Delete(Environment.GetEnvironmentVariable("PREFS_FILE"));
+        Environment.SetEnvironmentVariable("PREFS_FILE", prefs);
+    }
+
     static InappObject Build(bool storeAnswered)
     {
         Environment.SetEnvironmentVariable("PREFS_FILE", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));

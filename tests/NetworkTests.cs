@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,7 +13,7 @@ public class NetworkTests
 {
     static string RepoRoot()
     {
-        var dir = new DirectoryInfo(Path.GetDirectoryName(typeof(NetworkTests).Assembly.Location));
+        var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(NetworkTests).Assembly.CodeBase).LocalPath));
         while (!File.Exists(Path.Combine(dir.FullName, "Game.slnx")))
             dir = dir.Parent;
         return dir.FullName;
@@ -44,7 +45,10 @@ public class NetworkTests
         {
             try
             {
-                Assert.True(server.StandardOutput.ReadLineAsync().Wait(10000), "config server did not start");
+                var listening = new ManualResetEventSlim();
+                server.OutputDataReceived += (sender, line) => listening.Set();
+                server.BeginOutputReadLine();
+                Assert.True(listening.Wait(10000), "config server did not start");
                 var network = new GameObject("Network").AddComponent<Network>();
                 network.Host = "127.0.0.1";
                 network.Port = port;

@@ -57,7 +57,6 @@ namespace UnityEngine
         Vector2[] _points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
         public float edgeRadius { get; set; }
-        public int pointCount { get { return _points.Length; } }
         public Vector2[] points { get { return (Vector2[])_points.Clone(); } set { _points = (Vector2[])value.Clone(); } }
 
         internal override bool Cast(Vector2 origin, float r, Vector2 direction, out float distance, out Vector2 point)

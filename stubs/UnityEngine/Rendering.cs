@@ -20,6 +20,7 @@ namespace UnityEngine
         Bounds _bounds;
 
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
+        public int vertexCount { get { return _vertices.Length; } }
         public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
         public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = (Color[])value.Clone(); } }
 
@@ -127,7 +128,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
 
         public Material[] materials { get { return (Material[])_materials.Clone(); } set { _materials = (Material[])value.Clone(); } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
         public Material sharedMaterial { get { return _materials.Length > 0 ? _materials[0] : null; } set { _materials = new[] { value }; } }
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 
@@ -196,7 +196,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
-        public int renderQueue { get; set; } = -1;
 
         public Material(Shader shader)
         {
@@ -210,17 +209,10 @@ namespace UnityEngine
             shader = source.shader;
             color = source.color;
             mainTexture = source.mainTexture;
-            renderQueue = source.renderQueue;
             ints = new Dictionary<string, int>(source.ints);
         }
 
         public void SetInt(string propertyName, int value) { ints[propertyName] = value; }
-
-        public int GetInt(string propertyName)
-        {
-            int value;
-            return ints.TryGetValue(propertyName, out value) ? value : 0;
-        }
     }
 
     public class Texture : Object

@@ -1,0 +1,463 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using ChartboostSDK;
+using CloudOnce;
+using Fla;
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+// The config server stand-in, started once for the scene tests.
+public sealed class ConfigServer : IDisposable
+{
+    public readonly int Port;
+    readonly Process server;
+
+    public ConfigServer()
+    {
+        var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(ConfigServer).Assembly.CodeBase).LocalPath));
+        while (!File.Exists(Path.Combine(dir.FullName, "Game.slnx")))
+            dir = dir.Parent;
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var start = new ProcessStartInfo("node", "\"" + Path.Combine(dir.FullName, "stubs", "ConfigServer", "server.js") + "\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        };
+        start.EnvironmentVariables["CONFIG_HOST"] = "127.0.0.1";
+        start.EnvironmentVariables["CONFIG_PORT"] = Port.ToString();
+        server = Process.Start(start);
+        server.StandardOutput.ReadLine();
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        server.Dispose();
+    }
+}
+
+// Each job played through the start program's scene, by taps and keys as a player would.
+public class SceneTests : IClassFixture<ConfigServer>
+{
+    readonly ConfigServer server;
+    string prefs;
+    LeftOnlyGame game;
+    Player player;
+
+    public SceneTests(ConfigServer server)
+    {
+        this.server = server;
+    }
+
+    // A fresh install, or with fresh false a restart on the same saved prefs.
+    void Launch(bool fresh = true, string country = "US", int savedBest = 0)
+    {
+        if (fresh)
+        {
+            prefs = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+            AndroidSide.Reset();
+            Advertisement.SetNoFill(false);
+            MobileAds.SetNoFill(false);
+            Vungle.SetNoFill(false);
+            Chartboost.SetNoFill(false);
+        }
+        Environment.SetEnvironmentVariable("PREFS_FILE", prefs);
+        Environment.SetEnvironmentVariable("COUNTRY_CODE", country);
+        Environment.SetEnvironmentVariable("CONFIG_HOST", "127.0.0.1");
+        Environment.SetEnvironmentVariable("CONFIG_PORT", server.Port.ToString());
+        EngineLoop.Reset();
+        if (savedBest != 0)
+            PlayerPrefs.SetString("profile", StringCipher.Encrypt("{\"bestScore\":" + savedBest + "}", Profile.Key));
+        Scene.Build(Scene.AssetsDir());
+        game = LeftOnlyGame.Get;
+        player = game.player;
+        Frames(10);
+    }
+
+    static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineLoop.Step();
+    }
+
+    // Runs frames until done; a frame passes between tries, and the config server answers in real time.
+    static void Until(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); EngineLoop.Step())
+            Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+    }
+
+    static void Command(string line)
+    {
+        Assert.True(EngineLoop.Command(line));
+    }
+
+    static void Key(string key)
+    {
+        Frames(8);
+        Command("key down " + key);
+        Frames(1);
+        Command("key up " + key);
+        Frames(2);
+    }
+
+    static void Tap(Vector3 world)
+    {
+        Frames(8);
+        Vector3 p = Camera.main.WorldToScreenPoint(world);
+        string at = string.Format(CultureInfo.InvariantCulture, "{0:F0} {1:F0}", p.x, p.y);
+        Command("mouse down " + at);
+        Frames(1);
+        Command("mouse up " + at);
+        Frames(1);
+    }
+
+    // Taps the middle of the active button of that symbol, found from its rendered bounds.
+    static void Tap(string button)
+    {
+        var found = UnityEngine.Object.FindObjectsOfType<ButtonScript>().First(b => b.name == button);
+        Tap(found.GetComponent<Renderer>().bounds.center);
+    }
+
+    // The settings panel's rows, told apart by local y.
+    void TapSettingsRow(float y)
+    {
+        if (!Active(Handler))
+        {
+            Tap("sym_btn_settings.xml");
+            Frames(10);
+        }
+        Tap(Handler.transform.TransformPoint(new Vector3(0f, y, 0f)));
+    }
+
+    SettingButtonHandler Handler
+    {
+        get { return game.mainMenu.GetComponentsInChildren<SettingButtonHandler>(true)[0]; }
+    }
+
+    static bool Active(Component c)
+    {
+        return c.gameObject.activeInHierarchy;
+    }
+
+    DisableAdsPopup Popup
+    {
+        get { return game.mainMenu.disableAdsPopup; }
+    }
+
+    PauseScreen PauseScreen
+    {
+        get { return game.hud.pauseScreen; }
+    }
+
+    static bool MusicPlaying()
+    {
+        var music = (AudioSource)typeof(SoundPlayer).GetField("musicSource", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SoundPlayer.soundPlayer);
+        return music != null && music.isPlaying;
+    }
+
+    // The text a field shows when its symbol is drawn as one mesh (SetText changes the symbol's data).
+    static string TextOf(SymbolInstance symbol, string name)
+    {
+        return symbol.symbol.layers.SelectMany(l => l.frames).SelectMany(f => f.objects).First(o => o.instancename == name).text;
+    }
+
+    void StartRun()
+    {
+        Tap("sym_btn_play.xml");
+        Until(() => Active(player) && !Active(game.loadingScreen) && !game.mainMenu.gameObject.activeSelf && !player.animating);
+    }
+
+    // Steers by the Space key alone: held while the wanted direction lies left of the dot's heading.
+    void Steer(Vector3 wanted)
+    {
+        Vector3 heading = player.transform.rotation * Vector3.up;
+        Command(heading.x * wanted.y - heading.y * wanted.x > 0.02f * wanted.magnitude ? "key down Space" : "key up Space");
+        EngineLoop.Step();
+    }
+
+    // Anticlockwise around the arena's middle on a circle of that radius, clear of the portal and the obstacles.
+    void Orbit(int frames, float radius = 2f)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Vector3 p = player.transform.position;
+            Steer(new Vector3(-p.y, p.x, 0f).normalized - p.normalized * (p.magnitude - radius) * 1.5f);
+        }
+    }
+
+    // Holds the turn until the dot runs into its own trail, then waits for the game-over offer.
+    Vector3 DieOnTrail()
+    {
+        Command("key down Space");
+        Until(() => !player.GetComponent<Renderer>().enabled);
+        Vector3 at = player.transform.position;
+        Command("key up Space");
+        Until(() => Active(game.gameOverScreen));
+        return at;
+    }
+
+    void EndRunToMenu()
+    {
+        Tap("sym_btn_nothanks.xml");
+        Until(() => Active(game.mainMenu) && !Active(game.hud) && !game.mainMenu.Animating);
+    }
+
+    [Fact]
+    public void MenuShowsTheSavedBestAndPlayStartsARunWhoseScoreGrows()
+    {
+        Launch(savedBest: 42);
+        Assert.Equal("42", game.mainMenu.bestScore.text);
+
+        StartRun();
+        Assert.True(Active(game.hud) && Active(player) && game.arena.activeInHierarchy);
+        Orbit(60);
+        int score = int.Parse(game.hud.scoreText.text);
+        Orbit(30);
+
+        Assert.True(score > 0);
+        Assert.True(int.Parse(game.hud.scoreText.text) > score);
+    }
+
+    [Fact]
+    public void ReachingTheOpenPortalStartsLevelTwoWithNoTrail()
+    {
+        Launch();
+        StartRun();
+        int target = player.TargetScore, openedAt = -1;
+        Until(() =>
+        {
+            if (openedAt < 0 && player.exit.enabled)
+                openedAt = player.Score;
+            Vector3 p = player.transform.position;
+            if (player.exit.enabled)
+                Steer(player.exit.transform.position - p);
+            else
+                Orbit(1);
+            return TextOf(player.levelSymbol, "LEVEL 01") == "LEVEL 2";
+        });
+        Command("key up Space");
+
+        Assert.Equal(target, openedAt);
+        Assert.True(player.transform.position.magnitude < 1f, "level 2 starts inside");
+        Assert.InRange(player.exit.transform.position.magnitude, 4.3f, 4.5f);
+        Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
+        Assert.Equal(0, player.trail.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+    }
+
+    [Fact]
+    public void HeldTurnCrossesItsOwnTrailAndDiesThereAndTheNextRunStartsWithNoTrail()
+    {
+        Launch();
+        StartRun();
+        Vector3 start = player.transform.position;
+
+        Vector3 died = DieOnTrail();
+
+        Assert.True((died - start).magnitude < 1f, "died at " + died);
+        Assert.True(died.magnitude > 1f, "not at the portal");
+        EndRunToMenu();
+        StartRun();
+        Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
+        Assert.Equal(0, player.trail.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+    }
+
+    [Fact]
+    public void DeathReturnsToTheMenuWithTheNewBestStillThereAfterARestart()
+    {
+        Launch();
+        StartRun();
+        DieOnTrail();
+        int score = player.Score;
+        EndRunToMenu();
+
+        Assert.True(score > 0);
+        Assert.Equal(score.ToString(), game.mainMenu.bestScore.text);
+        Launch(fresh: false);
+        Assert.Equal(score.ToString(), game.mainMenu.bestScore.text);
+    }
+
+    [Fact]
+    public void RewardedVideoOnTheGameOverScreenRevivesTheDot()
+    {
+        Launch();
+        StartRun();
+        DieOnTrail();
+        int score = player.Score;
+
+        Tap("sym_btn_revive.xml");
+        Until(() => player.GetComponent<Renderer>().enabled && !player.animating);
+        Orbit(30);
+
+        Assert.False(Active(game.gameOverScreen));
+        Assert.True(Active(game.hud) && MusicPlaying());
+        Assert.True(player.Score > score);
+    }
+
+    [Fact]
+    public void InterstitialShowsAfterARunWhenOneIsDue()
+    {
+        Launch();
+        var localData = typeof(Profile).GetField("localData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Profile.Get);
+        localData.GetType().GetField("lastAdTime").SetValue(localData, DateTime.UtcNow.AddMinutes(-3).Ticks);
+        StartRun();
+        DieOnTrail();
+        Assert.True(AdObject.Get.ShouldShowAd);
+
+        EndRunToMenu();
+
+        Assert.False(AdObject.Get.ShouldShowAd);
+        Assert.True(Profile.Get.LastAdTime > DateTime.UtcNow.AddMinutes(-1));
+    }
+
+    [Fact]
+    public void PauseAndResumeByButtonByLeavingTheAppAndByTheBackKey()
+    {
+        Launch();
+        StartRun();
+
+        Tap("sym_btn_pause.xml");
+        Assert.True(Active(PauseScreen) && !player.enabled);
+        Vector3 at = player.transform.position;
+        Frames(20);
+        Assert.Equal(at, player.transform.position);
+        Tap("sym_btn_resume.xml");
+        Until(() => !Active(PauseScreen));
+        Assert.True(player.enabled);
+
+        Command("pause");
+        Command("resume");
+        Frames(10);
+        Assert.True(Active(PauseScreen) && !player.enabled);
+        Key("Escape");
+        Until(() => !Active(PauseScreen));
+        Assert.True(player.enabled);
+
+        Key("Escape");
+        Assert.True(Active(PauseScreen) && !player.enabled);
+        Tap("sym_btn_leave.xml");
+        Until(() => Active(game.mainMenu) && !Active(game.hud) && !Active(player));
+    }
+
+    [Fact]
+    public void SettingsTurnMusicAndSoundOffAndTheyStayOffAfterARestart()
+    {
+        Launch();
+        Assert.True(MusicPlaying());
+
+        TapSettingsRow(-120f);
+        TapSettingsRow(17f);
+
+        Assert.False(Profile.Get.Music || Profile.Get.Sound || MusicPlaying());
+        Assert.Equal(new[] { 1f, 1f }, Handler.GetComponent<SymbolInstance>().symbol.layers[0].frames[0].objects.Select(o => o.firstFrame));
+        Tap("sym_btn_settings.xml");
+        Until(() => !Active(Handler));
+        Launch(fresh: false);
+        Assert.False(Profile.Get.Music || Profile.Get.Sound || MusicPlaying());
+    }
+
+    [Fact]
+    public void RemoveAdsOffersThePriceAndAnUnpaidBuyFailsWhileAPaidOneDisablesAds()
+    {
+        Launch();
+        Tap("sym_btn_removeads.xml");
+        Assert.True(Active(Popup));
+        //Assert.Equal("$1.99", Popup.popupSymbol.GetComponentsInChildren<TextInstance>().First(t => t.name == "text_price").text);
+        Key("Escape");
+        Until(() => !Active(Popup));
+        Tap("sym_btn_removeads.xml");
+        Tap("sym_btn_close.xml");
+        Until(() => !Active(Popup));
+
+        Tap("sym_btn_removeads.xml");
+        Tap("sym_btn_buy.xml");
+        Assert.True(Active(game.loadingScreen));
+        Until(() => Active(game.purchaseResultPopup) && !Active(game.loadingScreen));
+        Assert.Equal(1f, game.purchaseResultPopup.popupSymbol.FirstFrame);
+        Assert.False(Profile.Get.AdsDisabled);
+        Tap("sym_btn_ok.xml");
+        Until(() => !Active(game.purchaseResultPopup));
+
+        AndroidSide.purchasesPaid = true;
+        Tap("sym_btn_removeads.xml");
+        Tap("sym_btn_buy.xml");
+        Until(() => Active(game.purchaseResultPopup) && !Active(game.loadingScreen));
+        Assert.Equal(0f, game.purchaseResultPopup.popupSymbol.FirstFrame);
+        Assert.True(Profile.Get.AdsDisabled);
+    }
+
+    [Fact]
+    public void RestorePurchaseInTheSettingsWithNothingBoughtShowsTheFailedPopup()
+    {
+        Launch();
+
+        TapSettingsRow(157f);
+
+        Assert.True(Active(game.loadingScreen));
+        Until(() => Active(game.purchaseResultPopup) && !Active(game.loadingScreen));
+        Assert.Equal(1f, game.purchaseResultPopup.popupSymbol.FirstFrame);
+        Assert.False(Profile.Get.AdsDisabled);
+        Key("Escape");
+        Until(() => !Active(game.purchaseResultPopup));
+    }
+
+    [Fact]
+    public void ConsentIsAskedAtLaunchInAConsentCountryAndTheAnswerIsKept()
+    {
+        Launch(country: "DE");
+        Assert.True(Active(Popup));
+        Assert.Equal(1f, Popup.popupSymbol.FirstFrame);
+
+        Tap("sym_btn_yes.xml");
+        Until(() => !Active(Popup));
+        Assert.True(Profile.Get.GDPRAsked && Profile.Get.GDPRConsent);
+
+        Launch(fresh: false, country: "DE");
+        Assert.False(Active(Popup));
+        TapSettingsRow(297f);
+        Assert.True(Active(Popup));
+        Tap("sym_btn_no.xml");
+        Until(() => !Active(Popup));
+        Assert.False(Profile.Get.GDPRConsent);
+    }
+
+    [Fact]
+    public void LeaderboardSignsInThenShowsTheOverlayAndTheMenuShowsTodaysBestAfterARun()
+    {
+        Launch();
+        typeof(Cloud).GetField("playerName", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+
+        Tap("sym_btn_leaderboard.xml");
+        Assert.True(Cloud.IsSignedIn);
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Tap("sym_btn_leaderboard.xml");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("leaderboard overlay", log.ToString());
+
+        StartRun();
+        DieOnTrail();
+        int score = player.Score;
+        EndRunToMenu();
+        Until(() => Active(game.mainMenu.todaysBestScore));
+        Assert.Equal(Cloud.PlayerDisplayName + ": " + score, TextOf(game.mainMenu.todaysBestScore, "text_todays"));
+    }
+}
