@@ -3,6 +3,7 @@ using UnityEngine;
 public class DisableAdsPopup : ScreenBase
 {
     public Fla.SymbolInstance popupSymbol;
+    public Fla.TextInstance priceText;
 
     protected override string GetAnimName()
     {
@@ -15,7 +16,7 @@ public class DisableAdsPopup : ScreenBase
     public void ShowDisableAds()
     {
         popupSymbol.FirstFrame = 0f;
-        popupSymbol.SetText("text_price", InappObject.Get.GetPrice(InappObject.Packs.remove_ads));
+        priceText.Text = InappObject.Get.GetPrice(InappObject.Packs.remove_ads);
         Show();
     }
 

@@ -50,7 +50,7 @@ public static class Scene
         loaderObject.transform.position = new Vector3(topLeft.x, topLeft.y, 0f);
         loaderObject.SetActive(true);
 
-        Profile profile = new GameObject("Profile").AddComponent<Profile>();
+        new GameObject("Profile").AddComponent<Profile>();
 
         SoundPlayer soundPlayer = new GameObject("SoundPlayer").AddComponent<SoundPlayer>();
         soundPlayer.music = Clip("music");
@@ -122,6 +122,7 @@ public static class Scene
         hud.pauseScreen = pauseScreen;
         purchaseResult.popupSymbol = Find(result, "message/sym_result_msg.xml").GetComponent<SymbolInstance>();
         disableAds.popupSymbol = pages.GetComponent<SymbolInstance>();
+        disableAds.priceText = Find(pages, "texts/text_price").GetComponent<TextInstance>();
 
         Button(menu, "play/sym_btn_play.xml", mainMenu, "OnStartGame");
         Button(menu, "leaderboard/sym_btn_leaderboard.xml", mainMenu, "OnLeaderboard");
@@ -130,7 +131,7 @@ public static class Scene
         ButtonScript resumeButton = Button(pause, "resume/sym_btn_resume.xml", pauseScreen, "OnResume");
         Button(pause, "leave/sym_btn_leave.xml", pauseScreen, "OnLeave");
         Button(gameOver, "revive/sym_btn_revive.xml", game, "OnRevive");
-        Button(gameOver, "nothanks/sym_btn_nothanks.xml", game, "OnEndRun");
+        ButtonScript noThanksButton = Button(gameOver, "nothanks/sym_btn_nothanks.xml", game, "OnEndRun");
         ButtonScript okButton = Button(result, "ok/sym_btn_ok.xml", purchaseResult, "OnOk");
         Button(pages, "buttons/sym_btn_buy.xml", disableAds, "OnBuy");
         ButtonScript closeButton = Button(pages, "buttons/sym_btn_close.xml", disableAds, "OnClose");
@@ -194,7 +195,7 @@ public static class Scene
         game.player = player;
         game.background = background;
         game.arena = arena;
-        game.backButtons = new[] { okButton, closeButton, noButton, resumeButton, pauseButton };
+        game.backButtons = new[] { okButton, closeButton, noButton, noThanksButton, resumeButton, pauseButton };
 
         // What the scene starts with hidden: every screen but the menu, and the run.
         foreach (GameObject hidden in new[] { loading, result, removeAds, pause, gameOver, hudObject, arena, dot, exitObject, trailObject,

@@ -240,9 +240,8 @@ public class SceneTests : IClassFixture<ConfigServer>
         {
             if (openedAt < 0 && player.exit.enabled)
                 openedAt = player.Score;
-            Vector3 p = player.transform.position;
             if (player.exit.enabled)
-                Steer(player.exit.transform.position - p);
+                Steer(player.exit.transform.position - player.transform.position);
             else
                 Orbit(1);
             return TextOf(player.levelSymbol, "LEVEL 01") == "LEVEL 2";
@@ -297,6 +296,7 @@ public class SceneTests : IClassFixture<ConfigServer>
         int score = player.Score;
 
         Tap("sym_btn_revive.xml");
+        Assert.False(MusicPlaying());
         Until(() => player.GetComponent<Renderer>().enabled && !player.animating);
         Orbit(30);
 
@@ -373,7 +373,7 @@ public class SceneTests : IClassFixture<ConfigServer>
         Launch();
         Tap("sym_btn_removeads.xml");
         Assert.True(Active(Popup));
-        //Assert.Equal("$1.99", Popup.popupSymbol.GetComponentsInChildren<TextInstance>().First(t => t.name == "text_price").text);
+        Assert.Equal("$1.99", Popup.priceText.text);
         Key("Escape");
         Until(() => !Active(Popup));
         Tap("sym_btn_removeads.xml");
@@ -436,7 +436,9 @@ public class SceneTests : IClassFixture<ConfigServer>
     public void LeaderboardSignsInThenShowsTheOverlayAndTheMenuShowsTodaysBestAfterARun()
     {
         Launch();
+        // Signed out with empty leaderboards, as on a new device.
         typeof(Cloud).GetField("playerName", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ((System.Collections.IDictionary)typeof(Cloud.Leaderboards).GetField("boards", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 
         Tap("sym_btn_leaderboard.xml");
         Assert.True(Cloud.IsSignedIn);

@@ -1,11 +1,6 @@
 // Stand-in for the Unity engine: meshes, renderers, materials, shaders, textures and sprites as plain data (nothing is drawn).
 using System.Collections.Generic;
 
-namespace UnityEngine.Rendering
-{
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-}
-
 namespace UnityEngine
 {
     public enum MeshTopology { Triangles = 0 }
