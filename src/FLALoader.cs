@@ -87,7 +87,7 @@ public class FLALoader : MonoBehaviour
                     Texture2D texture = new Texture2D(100, 100);
                     texture.name = name;
 
-                    Sprite sprite = Sprite.Create(texture, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100);
+                    Sprite sprite = Sprite.Create(texture, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 1);
                     sprite.name = name;
                     sprites.Add(sprite);
                 }
