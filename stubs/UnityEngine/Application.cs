@@ -6,11 +6,6 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
         public static void Quit()
         {
             EngineLoop.quitRequested = true;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEvent with persistent listeners, UnityAction.
+// Stand-in for the Unity engine: UnityEvent with persistent listeners, UnityAction<T0>.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -6,8 +6,6 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
@@ -24,7 +22,6 @@ namespace UnityEngine.Events
 
         [SerializeField]
         List<PersistentCall> persistentCalls = new List<PersistentCall>();
-        readonly List<UnityAction> listeners = new List<UnityAction>();
 
         // Stand-in only: the engine stores this wiring in the scene; the start program adds it here.
         public void AddPersistentListener(Object target, string methodName)
@@ -40,21 +37,6 @@ namespace UnityEngine.Events
         public Object GetPersistentTarget(int index)
         {
             return persistentCalls[index].target;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return persistentCalls[index].methodName;
-        }
-
-        public void AddListener(UnityAction call)
-        {
-            listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.Remove(call);
         }
 
         public void Invoke()
@@ -79,10 +61,6 @@ namespace UnityEngine.Events
                 {
                     ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 }
-            }
-            foreach (UnityAction listener in listeners.ToArray())
-            {
-                listener();
             }
         }
     }

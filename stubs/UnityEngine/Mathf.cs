@@ -71,11 +71,6 @@ namespace UnityEngine
     {
         static System.Random random = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            random = new System.Random(seed);
-        }
-
         public static float value
         {
             get { return (float)(random.Next(0x1000001) / (double)0x1000000); }

@@ -18,15 +18,11 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentTransform; }
-            set { SetParent(value, true); }
+            set { SetParent(value); }
         }
 
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
-
-        public void SetParent(Transform parent, bool worldPositionStays)
+        // Setting parent keeps the world pose, as the engine does.
+        void SetParent(Transform parent)
         {
             if (ReferenceEquals(parent, parentTransform))
             {
@@ -45,12 +41,9 @@ namespace UnityEngine
             Vector3 worldScale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             Attach(parent);
-            if (worldPositionStays)
-            {
-                position = worldPosition;
-                rotation = worldRotation;
-                localScale = parent == null ? worldScale : Divide(worldScale, parent.lossyScale);
-            }
+            position = worldPosition;
+            rotation = worldRotation;
+            localScale = parent == null ? worldScale : Divide(worldScale, parent.lossyScale);
             EngineLoop.ActiveChanged(gameObject, wasActive);
         }
 
