@@ -18,7 +18,7 @@ namespace ChartboostSDK
         public override string ToString() { return name; }
     }
 
-    public enum CBPIDataUseConsent { Unknown, NoBehavioral, YesBehavioral }
+    public enum CBPIDataUseConsent { NoBehavioral, YesBehavioral }
 
     public static class Chartboost
     {

@@ -51,8 +51,6 @@ namespace GoogleMobileAds.Api
 
     public class Reward : EventArgs
     {
-        public string Type;
-        public double Amount;
     }
 
     public class InterstitialAd
@@ -112,7 +110,7 @@ namespace GoogleMobileAds.Api
             EngineLoop.Post(() =>
             {
                 if (OnAdRewarded != null)
-                    OnAdRewarded(this, new Reward { Type = "reward", Amount = 1 });
+                    OnAdRewarded(this, new Reward());
                 if (OnAdClosed != null)
                     OnAdClosed(this, EventArgs.Empty);
             });

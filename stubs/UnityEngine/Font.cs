@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: fonts with a plain glyph metrics table (no glyph images).
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal }
 
     public struct CharacterInfo
     {

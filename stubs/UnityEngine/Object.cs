@@ -30,11 +30,6 @@ namespace UnityEngine
             return !CompareBaseObjects(a, b);
         }
 
-        public static implicit operator bool(Object exists)
-        {
-            return !CompareBaseObjects(exists, null);
-        }
-
         static bool CompareBaseObjects(Object a, Object b)
         {
             bool aNull = (object)a == null, bNull = (object)b == null;

@@ -12,7 +12,7 @@ namespace UnityEngine
 
     public abstract class Collider2D : Behaviour
     {
-        public Vector2 offset { get; set; }
+        public Vector2 offset { get; }
 
         internal float WorldScale
         {
@@ -57,7 +57,7 @@ namespace UnityEngine
         Vector2[] _points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
         public float edgeRadius { get; set; }
-        public Vector2[] points { get { return (Vector2[])_points.Clone(); } set { _points = (Vector2[])value.Clone(); } }
+        public Vector2[] points { set { _points = (Vector2[])value.Clone(); } }
 
         internal override bool Cast(Vector2 origin, float r, Vector2 direction, out float distance, out Vector2 point)
         {

@@ -14,26 +14,10 @@ namespace UnityEngine
         List<int[]> submeshes = new List<int[]> { new int[0] };
         Bounds _bounds;
 
-        public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
-        public int vertexCount { get { return _vertices.Length; } }
-        public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
-        public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = (Color[])value.Clone(); } }
-
-        public int[] triangles
-        {
-            get
-            {
-                var all = new List<int>();
-                foreach (var s in submeshes)
-                    all.AddRange(s);
-                return all.ToArray();
-            }
-            set { subMeshCount = 1; SetTriangles(value, 0); }
-        }
+        public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } }
 
         public int subMeshCount
         {
-            get { return submeshes.Count; }
             set
             {
                 while (submeshes.Count > value)
@@ -68,9 +52,6 @@ namespace UnityEngine
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
 
         public void SetTriangles(int[] inTriangles, int submesh) { submeshes[submesh] = (int[])inTriangles.Clone(); }
-
-        public int[] GetTriangles(int submesh) { return (int[])submeshes[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 
         public void Clear()
         {
@@ -112,7 +93,7 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+        public Mesh mesh { set { sharedMesh = value; } }
     }
 
     public class Renderer : Component
@@ -123,8 +104,8 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
 
         public Material[] materials { get { return (Material[])_materials.Clone(); } set { _materials = (Material[])value.Clone(); } }
-        public Material sharedMaterial { get { return _materials.Length > 0 ? _materials[0] : null; } set { _materials = new[] { value }; } }
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+        public Material sharedMaterial { set { _materials = new[] { value }; } }
+        public Material material { set { sharedMaterial = value; } }
 
         public Bounds bounds
         {
