@@ -252,7 +252,7 @@ public class SceneTests : IClassFixture<ConfigServer>
         Assert.True(player.transform.position.magnitude < 1f, "level 2 starts inside");
         Assert.InRange(player.exit.transform.position.magnitude, 4.3f, 4.5f);
         Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
-        Assert.Equal(0, player.trail.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Empty(player.trail.GetComponent<MeshFilter>().sharedMesh.vertices);
     }
 
     [Fact]
@@ -269,7 +269,7 @@ public class SceneTests : IClassFixture<ConfigServer>
         EndRunToMenu();
         StartRun();
         Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
-        Assert.Equal(0, player.trail.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.Empty(player.trail.GetComponent<MeshFilter>().sharedMesh.vertices);
     }
 
     [Fact]
