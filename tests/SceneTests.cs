@@ -14,39 +14,6 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
 
-// The config server stand-in, started once for the scene tests.
-public sealed class ConfigServer : IDisposable
-{
-    public readonly int Port;
-    readonly Process server;
-
-    public ConfigServer()
-    {
-        var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(ConfigServer).Assembly.CodeBase).LocalPath));
-        while (!File.Exists(Path.Combine(dir.FullName, "Game.slnx")))
-            dir = dir.Parent;
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        var start = new ProcessStartInfo("node", "\"" + Path.Combine(dir.FullName, "stubs", "ConfigServer", "server.js") + "\"")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true
-        };
-        start.EnvironmentVariables["CONFIG_HOST"] = "127.0.0.1";
-        start.EnvironmentVariables["CONFIG_PORT"] = Port.ToString();
-        server = Process.Start(start);
-        server.StandardOutput.ReadLine();
-    }
-
-    public void Dispose()
-    {
-        server.Kill();
-        server.Dispose();
-    }
-}
-
 // Each job played through the start program's scene, by taps and keys as a player would.
 public class SceneTests : IClassFixture<ConfigServer>
 {
