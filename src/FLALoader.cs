@@ -7,7 +7,7 @@ using static TexturePacker;
 /// <summary>
 /// Holds what the FLA import produced (symbols, bitmap table, names) and hands it to the instances.
 /// Its position is the stage's top left, which LayerAlignScript measures the layout from.
-/// Materials, sprites, fonts and clips are made at start.
+/// Materials, atlases and clips are the scene's; fonts are made on first use.
 /// </summary>
 public class FLALoader : MonoBehaviour
 {
@@ -55,92 +55,22 @@ public class FLALoader : MonoBehaviour
     {
         Loader = this;
 
-        shapeMaterial = Placeholder(shapeMaterial, "shape");
-        shapeMaskMaterial = Placeholder(shapeMaskMaterial, "shapeMask");
-        shapeMaskedMaterial = Placeholder(shapeMaskedMaterial, "shapeMasked");
-        shapeInverseMaskedMaterial = Placeholder(shapeInverseMaskedMaterial, "shapeInverseMasked");
-        shapeMaskNotMaskedMaterial = Placeholder(shapeMaskNotMaskedMaterial, "shapeMaskNotMasked");
-        shapeSphereMaterial = Placeholder(shapeSphereMaterial, "shapeSphere");
-        shapeSphereMaskMaterial = Placeholder(shapeSphereMaskMaterial, "shapeSphereMask");
-        shapeSphereMaskNotMaskedMaterial = Placeholder(shapeSphereMaskNotMaskedMaterial, "shapeSphereMaskNotMasked");
-        stencilClearMaterial = Placeholder(stencilClearMaterial, "stencilClear");
-
-        if (maskedFontShader == null)
-            maskedFontShader = Shader.Find("FLA/maskedFont");
-
-        if (atlases == null)
+        // Symbol references are not serialized, so each instance that names a symbol is linked
+        // to it here, before its first draw.
+        foreach (InternalSymbol symbol in loadedSymbols)
         {
-            // One atlas holds a blank sprite for each mipmap the bitmap table names.
-            Atlas atlas = new Atlas();
-            atlas.material = Placeholder(null, FLA + "_atlas");
-            atlas.maskMaterial = Placeholder(null, FLA + "_atlasMask");
-
-            List<UnityEngine.Object> sprites = new List<UnityEngine.Object>();
-            HashSet<string> names = new HashSet<string>();
-
-            foreach (Bitmap bitmap in bitmaps)
+            foreach (InternalLayer layer in symbol.layers)
             {
-                string name = FLA + "_" + bitmap.value;
-
-                if (names.Add(name))
+                foreach (InternalFrame frame in layer.frames)
                 {
-                    Texture2D texture = new Texture2D(100, 100);
-                    texture.name = name;
-
-                    Sprite sprite = Sprite.Create(texture, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 1);
-                    sprite.name = name;
-                    sprites.Add(sprite);
-                }
-            }
-
-            atlas.allSprites = sprites.ToArray();
-            atlases = new List<Atlas>();
-            atlases.Add(atlas);
-        }
-
-        if (soundEffects == null)
-        {
-            // A frame's sound name is the clip name with ".wav" and an optional suffix after it.
-            List<string> clipNames = new List<string>();
-
-            foreach (InternalSymbol symbol in loadedSymbols)
-            {
-                foreach (InternalLayer layer in symbol.layers)
-                {
-                    foreach (InternalFrame frame in layer.frames)
+                    foreach (InternalInstance instance in frame.objects)
                     {
-                        if (string.IsNullOrEmpty(frame.soundName))
-                            continue;
-
-                        string clipName = frame.soundName;
-
-                        if (clipName.IndexOf(".wav") != -1)
-                            clipName = clipName.Substring(0, clipName.IndexOf(".wav"));
-
-                        if (!clipNames.Contains(clipName))
-                            clipNames.Add(clipName);
+                        if (instance.symbol == null && instance.IsSymbol())
+                            instance.symbol = FindSymbol(instance.instancename + ".xml");
                     }
                 }
             }
-
-            soundEffects = new AudioClip[clipNames.Count];
-
-            for (int i = 0; i < clipNames.Count; i++)
-            {
-                soundEffects[i] = AudioClip.Create(clipNames[i], 44100, 1, 44100, false);
-            }
         }
-    }
-
-    static Material Placeholder(Material material, string name)
-    {
-        if (material != null)
-            return material;
-
-        material = new Material(Shader.Find("FLA/" + name));
-        material.name = name;
-
-        return material;
     }
 
     /// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Fla;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,12 +14,6 @@ public static class Scene
 {
     public static string AssetsDir()
     {
-        string assets = Environment.GetEnvironmentVariable("ASSETS_DIR");
-        if (!string.IsNullOrEmpty(assets))
-        {
-            return assets;
-        }
-
         DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
         while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.slnx")))
         {
@@ -41,13 +37,13 @@ public static class Scene
         camera.orthographicSize = 9.94f;
         cameraObject.transform.position = new Vector3(0f, 0f, -10f);
 
-        // The loader sits at the design's top left and wakes with its data filled in.
+        // The loader sits at the design's top left (a 750 x 1334 view) and wakes with its data filled in.
         GameObject loaderObject = new GameObject("FLALoader");
         loaderObject.SetActive(false);
         FLALoader loader = loaderObject.AddComponent<FLALoader>();
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(assetsDir, "fla.json")), loader);
-        Vector3 topLeft = camera.ViewportToWorldPoint(new Vector3(0f, 1f, 0f));
-        loaderObject.transform.position = new Vector3(topLeft.x, topLeft.y, 0f);
+        Placeholders(loader);
+        loaderObject.transform.position = new Vector3(-9.94f * 750f / 1334f, 9.94f, 0f);
         loaderObject.SetActive(true);
 
         new GameObject("Profile").AddComponent<Profile>();
@@ -173,8 +169,7 @@ public static class Scene
         GameObject trailObject = new GameObject("trail");
         TrailRendererWith2DCollider trail = trailObject.AddComponent<TrailRendererWith2DCollider>();
         trail.target = dot.transform;
-        trail.trailMaterial = new Material(Shader.Find("Sprites/Default"));
-        trail.trailMaterial.name = "trail";
+        trail.trailMaterial = Material("Sprites/Default");
 
         player.exit = exit;
         player.trail = trail;
@@ -195,7 +190,7 @@ public static class Scene
         game.player = player;
         game.background = background;
         game.arena = arena;
-        game.backButtons = new[] { okButton, closeButton, noButton, noThanksButton, resumeButton, pauseButton };
+        game.backButtons = new[] { okButton, closeButton, noButton, resumeButton, noThanksButton, pauseButton };
 
         // What the scene starts with hidden: every screen but the menu, and the run.
         foreach (GameObject hidden in new[] { loading, result, removeAds, pause, gameOver, hudObject, arena, dot, exitObject, trailObject,
@@ -205,6 +200,49 @@ public static class Scene
         }
 
         return stageObject;
+    }
+
+    // The scene's art, blank: the loader's materials, a sprite for each bitmap and a clip for each sound frame.
+    static void Placeholders(FLALoader loader)
+    {
+        loader.shapeMaterial = Material("FLA/shape");
+        loader.shapeMaskMaterial = Material("FLA/shapeMask");
+        loader.shapeMaskedMaterial = Material("FLA/shapeMasked");
+        loader.shapeInverseMaskedMaterial = Material("FLA/shapeInverseMasked");
+        loader.shapeMaskNotMaskedMaterial = Material("FLA/shapeMaskNotMasked");
+        loader.shapeSphereMaterial = Material("FLA/shapeSphere");
+        loader.shapeSphereMaskMaterial = Material("FLA/shapeSphereMask");
+        loader.shapeSphereMaskNotMaskedMaterial = Material("FLA/shapeSphereMaskNotMasked");
+        loader.stencilClearMaterial = Material("FLA/stencilClear");
+        loader.maskedFontShader = Shader.Find("FLA/maskedFont");
+
+        TexturePacker.Atlas atlas = new TexturePacker.Atlas();
+        atlas.material = Material("FLA/atlas");
+        atlas.maskMaterial = Material("FLA/atlasMask");
+        List<UnityEngine.Object> sprites = new List<UnityEngine.Object>();
+        foreach (string name in loader.bitmaps.Select(b => loader.FLA + "_" + b.value).Distinct())
+        {
+            Texture2D texture = new Texture2D(100, 100);
+            texture.name = name;
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 1);
+            sprite.name = name;
+            sprites.Add(sprite);
+        }
+        atlas.allSprites = sprites.ToArray();
+        loader.atlases = new List<TexturePacker.Atlas> { atlas };
+
+        // A frame's sound name is the clip name with ".wav" and an optional suffix after it.
+        loader.soundEffects = loader.loadedSymbols.SelectMany(s => s.layers).SelectMany(l => l.frames)
+            .Where(f => !string.IsNullOrEmpty(f.soundName))
+            .Select(f => f.soundName.IndexOf(".wav") != -1 ? f.soundName.Substring(0, f.soundName.IndexOf(".wav")) : f.soundName)
+            .Distinct().Select(Clip).ToArray();
+    }
+
+    static Material Material(string shader)
+    {
+        Material material = new Material(Shader.Find(shader));
+        material.name = shader;
+        return material;
     }
 
     static AudioClip Clip(string name)

@@ -169,6 +169,9 @@ public class FlaTests
         content.maskLayer = "mask";
         // The mask layer is last in the list, so it renders before the layer it masks.
         FLALoader loader = MakeLoader(Symbol("masked.xml", content, mask));
+        loader.shapeMaskNotMaskedMaterial = new Material(Shader.Find("FLA/shapeMaskNotMasked"));
+        loader.shapeMaskedMaterial = new Material(Shader.Find("FLA/shapeMasked"));
+        loader.stencilClearMaterial = new Material(Shader.Find("FLA/stencilClear"));
         Layer layer = StageLayer();
         SymbolInstance first = Place(loader, "masked.xml", layer);
         SymbolInstance second = Place(loader, "masked.xml", layer);
@@ -191,6 +194,7 @@ public class FlaTests
         hit.soundName = "hit.wav";
         FLALoader loader = MakeLoader(Symbol("sfx.xml",
             Layer("sound", Frame(0, 3, null), hit), Layer("Layer_1", Frame(0, 10, null, Shape(0, 0, 1, 1)))));
+        loader.soundEffects = new[] { AudioClip.Create("hit", 44100, 1, 44100, false) };
         SoundPlayer player = new GameObject("sounds").AddComponent<SoundPlayer>();
         player.music = AudioClip.Create("music", 44100, 1, 44100, false);
         SymbolInstance instance = Place(loader, "sfx.xml", StageLayer());

@@ -70,12 +70,12 @@ public class SceneTests : IClassFixture<ConfigServer>
         Assert.True(EngineLoop.Command(line));
     }
 
-    static void Key(string key)
+    static void Key(string key, bool quits = false)
     {
         Frames(8);
         Command("key down " + key);
         Frames(1);
-        Command("key up " + key);
+        Assert.Equal(!quits, EngineLoop.Command("key up " + key));
         Frames(2);
     }
 
@@ -315,6 +315,21 @@ public class SceneTests : IClassFixture<ConfigServer>
         Assert.True(Active(PauseScreen) && !player.enabled);
         Tap("sym_btn_leave.xml");
         Until(() => Active(game.mainMenu) && !Active(game.hud) && !Active(player));
+
+        // Over the game-over screen the back key closes the pause screen on top first.
+        StartRun();
+        DieOnTrail();
+        Command("pause");
+        Command("resume");
+        Key("Escape");
+        Until(() => !Active(PauseScreen));
+        Assert.True(Active(game.gameOverScreen));
+        Key("Escape");
+        Until(() => Active(game.mainMenu) && !Active(game.hud) && !game.mainMenu.Animating);
+        Assert.False(Active(PauseScreen));
+
+        // On the main menu it ends the program.
+        Key("Escape", quits: true);
     }
 
     [Fact]
@@ -327,11 +342,14 @@ public class SceneTests : IClassFixture<ConfigServer>
         TapSettingsRow(17f);
 
         Assert.False(Profile.Get.Music || Profile.Get.Sound || MusicPlaying());
-        Assert.Equal(new[] { 1f, 1f }, Handler.GetComponent<SymbolInstance>().symbol.layers[0].frames[0].objects.Select(o => o.firstFrame));
+        Func<float[]> icons = () => Handler.GetComponent<SymbolInstance>().symbol.layers[0].frames[0].objects.Select(o => o.firstFrame).ToArray();
+        Assert.Equal(new[] { 1f, 1f }, icons());
         Tap("sym_btn_settings.xml");
         Until(() => !Active(Handler));
         Launch(fresh: false);
         Assert.False(Profile.Get.Music || Profile.Get.Sound || MusicPlaying());
+        Tap("sym_btn_settings.xml");
+        Assert.Equal(new[] { 1f, 1f }, icons());
     }
 
     [Fact]
