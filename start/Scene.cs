@@ -138,6 +138,13 @@ public static class Scene
             Find(popup, "bginput/sym_bginput.xml").AddComponent<BackgroundInput>().onRelease = new UnityEvent();
         }
 
+        // The layers that hang on a screen edge, moved there by LayerAlignScript.AlignAll at start.
+        Align(Find(hudObject, "pause"), LayerAlignScript.VerticalAlign.Top, LayerAlignScript.HorizontalAlign.Right);
+        Align(Find(hudObject, "score"), LayerAlignScript.VerticalAlign.Top, LayerAlignScript.HorizontalAlign.DoNotAlign);
+        Align(Find(hudObject, "level"), LayerAlignScript.VerticalAlign.Top, LayerAlignScript.HorizontalAlign.DoNotAlign);
+        Align(Find(menu, "title"), LayerAlignScript.VerticalAlign.Top, LayerAlignScript.HorizontalAlign.DoNotAlign);
+        Align(Find(menu, "settings"), LayerAlignScript.VerticalAlign.Botton, LayerAlignScript.HorizontalAlign.Left);
+
         SettingsButton settingsButton = settings.AddComponent<SettingsButton>();
         SettingButtonHandler handler = Find(settings, "panel/sym_settings_panel.xml").AddComponent<SettingButtonHandler>();
         handler.onRelease = new UnityEvent();
@@ -267,6 +274,13 @@ public static class Scene
         instance.open = true;
         instance.Update();
         return go;
+    }
+
+    static void Align(GameObject layer, LayerAlignScript.VerticalAlign vertical, LayerAlignScript.HorizontalAlign horizontal)
+    {
+        LayerAlignScript align = layer.AddComponent<LayerAlignScript>();
+        align.verticalAlign = vertical;
+        align.horizontalAlign = horizontal;
     }
 
     static ButtonScript Button(GameObject parent, string path, UnityEngine.Object target, string method)

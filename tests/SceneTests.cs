@@ -81,7 +81,6 @@ public class SceneTests : IClassFixture<ConfigServer>
 
     static void Tap(Vector3 world)
     {
-        Frames(8);
         Vector3 p = Camera.main.WorldToScreenPoint(world);
         string at = string.Format(CultureInfo.InvariantCulture, "{0:F0} {1:F0}", p.x, p.y);
         Command("mouse down " + at);
@@ -90,9 +89,10 @@ public class SceneTests : IClassFixture<ConfigServer>
         Frames(1);
     }
 
-    // Taps the middle of the active button of that symbol, found from its rendered bounds.
+    // Taps the middle of the active button of that symbol, found from its rendered bounds once intros have played.
     static void Tap(string button)
     {
+        Frames(8);
         var found = UnityEngine.Object.FindObjectsOfType<ButtonScript>().First(b => b.name == button);
         Tap(found.GetComponent<Renderer>().bounds.center);
     }
@@ -103,8 +103,8 @@ public class SceneTests : IClassFixture<ConfigServer>
         if (!Active(Handler))
         {
             Tap("sym_btn_settings.xml");
-            Frames(10);
         }
+        Frames(10);
         Tap(Handler.transform.TransformPoint(new Vector3(0f, y, 0f)));
     }
 

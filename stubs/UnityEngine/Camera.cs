@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: Camera (orthographic, on the screen below) and Screen (750 x 1334 pixels).
+// Stand-in for the Unity engine: Camera (orthographic, on the screen below) and Screen (SCREEN_WIDTH x SCREEN_HEIGHT
+// pixels, 750 x 1334 unless set).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -68,12 +70,18 @@ namespace UnityEngine
     {
         public static int width
         {
-            get { return 750; }
+            get { return Size("SCREEN_WIDTH", 750); }
         }
 
         public static int height
         {
-            get { return 1334; }
+            get { return Size("SCREEN_HEIGHT", 1334); }
+        }
+
+        static int Size(string setting, int size)
+        {
+            string value = Environment.GetEnvironmentVariable(setting);
+            return string.IsNullOrEmpty(value) ? size : int.Parse(value);
         }
     }
 }
