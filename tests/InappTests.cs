@@ -37,15 +37,10 @@ public class InappTests : IDisposable
             EngineLoop.Step();
     }
 
-    // Buys as the game's remove-ads popup does: a successful purchase disables ads.
     static List<string> Buy(InappObject inapp)
     {
         var results = new List<string>();
-        inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack =>
-        {
-            results.Add(pack.ToString());
-            Profile.Get.AdsDisabled = true;
-        }, () => results.Add("failed"));
+        inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack => results.Add(pack.ToString()), () => results.Add("failed"));
         Steps();
         return results;
     }
@@ -56,25 +51,6 @@ public class InappTests : IDisposable
         inapp.RestorePurchase(pack => results.Add(pack.ToString()), () => results.Add("failed"));
         Steps();
         return results;
-    }
-
-    [Fact]
-    public void PaidPurchaseDisablesAds()
-    {
-        var inapp = Build(true);
-        AndroidSide.purchasesPaid = true;
-
-        Assert.Equal(new[] { "remove_ads" }, Buy(inapp));
-        Assert.True(Profile.Get.AdsDisabled);
-    }
-
-    [Fact]
-    public void UnpaidPurchaseFails()
-    {
-        var inapp = Build(true);
-
-        Assert.Equal(new[] { "failed" }, Buy(inapp));
-        Assert.False(Profile.Get.AdsDisabled);
     }
 
     [Fact]

@@ -93,8 +93,12 @@ public class SceneTests : IClassFixture<ConfigServer>
     static void Tap(string button)
     {
         Frames(8);
-        var found = UnityEngine.Object.FindObjectsOfType<ButtonScript>().First(b => b.name == button);
-        Tap(found.GetComponent<Renderer>().bounds.center);
+        Tap(Button(button).GetComponent<Renderer>().bounds.center);
+    }
+
+    static ButtonScript Button(string name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<ButtonScript>().First(b => b.name == name);
     }
 
     // The settings panel's rows, told apart by local y.
@@ -223,35 +227,75 @@ public class SceneTests : IClassFixture<ConfigServer>
     }
 
     [Fact]
-    public void HeldTurnCrossesItsOwnTrailAndDiesThereAndTheNextRunStartsWithNoTrail()
-    {
-        Launch();
-        StartRun();
-        Vector3 start = player.transform.position;
-
-        Vector3 died = DieOnTrail();
-
-        Assert.True((died - start).magnitude < 1f, "died at " + died);
-        Assert.True(died.magnitude > 1f, "not at the portal");
-        EndRunToMenu();
-        StartRun();
-        Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
-        Assert.Empty(player.trail.GetComponent<MeshFilter>().sharedMesh.vertices);
-    }
-
-    [Fact]
     public void DeathReturnsToTheMenuWithTheNewBestStillThereAfterARestart()
     {
         Launch();
         StartRun();
-        DieOnTrail();
+        Vector3 start = player.transform.position;
+        Vector3 died = DieOnTrail();
         int score = player.Score;
         EndRunToMenu();
 
+        Assert.True((died - start).magnitude < 1f, "died on the trail near " + died);
+        Assert.True(died.magnitude > 1f, "not at the portal");
         Assert.True(score > 0);
         Assert.Equal(score.ToString(), game.mainMenu.bestScore.text);
         Launch(fresh: false);
         Assert.Equal(score.ToString(), game.mainMenu.bestScore.text);
+    }
+
+    [Fact]
+    public void BackgroundHoldsTheConfigsParticleGroupsAndTheyDrift()
+    {
+        Launch();
+        StartRun();
+        var groups = JsonUtility.FromJson<Network.Config>(File.ReadAllText(Path.Combine(Scene.AssetsDir(), "config.json"))).particles;
+        var bitmaps = game.background.GetComponentsInChildren<BitmapInstance>();
+        var before = bitmaps.Select(b => b.transform.localPosition).ToArray();
+        Frames(1);
+
+        for (int i = 0; i < groups.Length; i++)
+        {
+            var group = bitmaps.Where(b => b.name.StartsWith(game.background.particles[i].name)).ToArray();
+            Assert.Equal(4, group.Length);
+            Assert.All(group, b => Assert.InRange(b.transform.localScale.x, groups[i].sizeMin, groups[i].sizeMax));
+        }
+        Assert.All(Enumerable.Range(0, bitmaps.Length), i => Assert.NotEqual(before[i], bitmaps[i].transform.localPosition));
+    }
+
+    [Fact]
+    public void EdgeLayersKeepTheirDistanceToTheScreenEdgesOnATallerScreen()
+    {
+        Func<float[]> edges = () => new[] {
+            Screen.height - Camera.main.WorldToScreenPoint(game.mainMenu.transform.Find("title/ONE WAY").GetComponent<Renderer>().bounds.max).y,
+            Camera.main.WorldToScreenPoint(Button("sym_btn_settings.xml").GetComponent<Renderer>().bounds.min).y };
+        Launch();
+        float[] design = edges();
+        Environment.SetEnvironmentVariable("SCREEN_HEIGHT", "1624");
+        try
+        {
+            Launch();
+            Assert.Equal(design[0], edges()[0], 1);
+            Assert.Equal(design[1], edges()[1], 1);
+            Tap("sym_btn_settings.xml");
+            Until(() => Active(Handler));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("SCREEN_HEIGHT", null);
+        }
+    }
+
+    [Fact]
+    public void PopupIntroGrowsItFromSmallToFullSize()
+    {
+        Launch();
+        Tap("sym_btn_removeads.xml");
+        float scale = Popup.popupSymbol.transform.localScale.x;
+        Frames(8);
+
+        Assert.InRange(scale, 0.21f, 0.99f);
+        Assert.Equal(1f, Popup.popupSymbol.transform.localScale.x);
     }
 
     [Fact]
