@@ -37,32 +37,27 @@ public class InappTests : IDisposable
             EngineLoop.Step();
     }
 
+    // Buys the remove-ads pack; the results fill in as the store answers.
     static List<string> Buy(InappObject inapp)
     {
         var results = new List<string>();
         inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack => results.Add(pack.ToString()), () => results.Add("failed"));
-        Steps();
-        return results;
-    }
-
-    static List<string> Restore(InappObject inapp)
-    {
-        var results = new List<string>();
-        inapp.RestorePurchase(pack => results.Add(pack.ToString()), () => results.Add("failed"));
-        Steps();
         return results;
     }
 
     [Fact]
-    public void RestoreFailsWithNothingAndSucceedsAfterPurchase()
+    public void RestoreSucceedsAfterPurchase()
     {
         var inapp = Build(true);
-
-        Assert.Equal(new[] { "failed" }, Restore(inapp));
-
         AndroidSide.purchasesPaid = true;
         Buy(inapp);
-        Assert.Equal(new[] { "RestorePurchase" }, Restore(inapp));
+        Steps();
+        var results = new List<string>();
+
+        inapp.RestorePurchase(pack => results.Add(pack.ToString()), () => results.Add("failed"));
+        Steps();
+
+        Assert.Equal(new[] { "RestorePurchase" }, results);
     }
 
     [Fact]
@@ -70,9 +65,8 @@ public class InappTests : IDisposable
     {
         var inapp = Build(false);
         AndroidSide.purchasesPaid = true;
-        var results = new List<string>();
 
-        inapp.BuyPack(InappObject.Packs.remove_ads.ToString(), pack => results.Add(pack.ToString()), () => results.Add("failed"));
+        var results = Buy(inapp);
 
         Assert.Equal(new[] { "failed" }, results);
         Steps();

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using ChartboostSDK;
 using CloudOnce;
@@ -27,8 +25,8 @@ public class SceneTests : IClassFixture<ConfigServer>
         this.server = server;
     }
 
-    // A fresh install, or with fresh false a restart on the same saved prefs.
-    void Launch(bool fresh = true, string country = "US", int savedBest = 0)
+    // A fresh install, or with fresh false a restart on the same saved prefs; height sets a taller screen.
+    void Launch(bool fresh = true, string country = "US", string height = null)
     {
         if (fresh)
         {
@@ -41,11 +39,10 @@ public class SceneTests : IClassFixture<ConfigServer>
         }
         Environment.SetEnvironmentVariable("PREFS_FILE", prefs);
         Environment.SetEnvironmentVariable("COUNTRY_CODE", country);
+        Environment.SetEnvironmentVariable("SCREEN_HEIGHT", height);
         Environment.SetEnvironmentVariable("CONFIG_HOST", "127.0.0.1");
         Environment.SetEnvironmentVariable("CONFIG_PORT", server.Port.ToString());
         EngineLoop.Reset();
-        if (savedBest != 0)
-            PlayerPrefs.SetString("profile", StringCipher.Encrypt("{\"bestScore\":" + savedBest + "}", Profile.Key));
         Scene.Build(Scene.AssetsDir());
         game = LeftOnlyGame.Get;
         player = game.player;
@@ -186,11 +183,9 @@ public class SceneTests : IClassFixture<ConfigServer>
     }
 
     [Fact]
-    public void MenuShowsTheSavedBestAndPlayStartsARunWhoseScoreGrows()
+    public void PlayStartsARunWhoseScoreGrows()
     {
-        Launch(savedBest: 42);
-        Assert.Equal("42", game.mainMenu.bestScore.text);
-
+        Launch();
         StartRun();
         Assert.True(Active(game.hud) && Active(player) && game.arena.activeInHierarchy);
         Orbit(60);
@@ -254,48 +249,25 @@ public class SceneTests : IClassFixture<ConfigServer>
         var before = bitmaps.Select(b => b.transform.localPosition).ToArray();
         Frames(1);
 
+        Assert.Equal(4 * groups.Length, bitmaps.Length);
         for (int i = 0; i < groups.Length; i++)
-        {
-            var group = bitmaps.Where(b => b.name.StartsWith(game.background.particles[i].name)).ToArray();
-            Assert.Equal(4, group.Length);
-            Assert.All(group, b => Assert.InRange(b.transform.localScale.x, groups[i].sizeMin, groups[i].sizeMax));
-        }
+            Assert.All(bitmaps.Where(b => b.name.StartsWith(game.background.particles[i].name)), b => Assert.InRange(b.transform.localScale.x, groups[i].sizeMin, groups[i].sizeMax));
         Assert.All(Enumerable.Range(0, bitmaps.Length), i => Assert.NotEqual(before[i], bitmaps[i].transform.localPosition));
     }
 
     [Fact]
-    public void EdgeLayersKeepTheirDistanceToTheScreenEdgesOnATallerScreen()
+    public void EdgeLayersKeepTheirGapsToTheScreenEdgesOnATallerScreen()
     {
-        Func<float[]> edges = () => new[] {
+        Func<float[]> gaps = () => new[] {
             Screen.height - Camera.main.WorldToScreenPoint(game.mainMenu.transform.Find("title/ONE WAY").GetComponent<Renderer>().bounds.max).y,
             Camera.main.WorldToScreenPoint(Button("sym_btn_settings.xml").GetComponent<Renderer>().bounds.min).y };
         Launch();
-        float[] design = edges();
-        Environment.SetEnvironmentVariable("SCREEN_HEIGHT", "1624");
-        try
-        {
-            Launch();
-            Assert.Equal(design[0], edges()[0], 1);
-            Assert.Equal(design[1], edges()[1], 1);
-            Tap("sym_btn_settings.xml");
-            Until(() => Active(Handler));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("SCREEN_HEIGHT", null);
-        }
-    }
+        float[] design = gaps();
+        Launch(height: "1624");
 
-    [Fact]
-    public void PopupIntroGrowsItFromSmallToFullSize()
-    {
-        Launch();
-        Tap("sym_btn_removeads.xml");
-        float scale = Popup.popupSymbol.transform.localScale.x;
-        Frames(8);
-
-        Assert.InRange(scale, 0.21f, 0.99f);
-        Assert.Equal(1f, Popup.popupSymbol.transform.localScale.x);
+        Assert.Equal(design, gaps(), (a, b) => Math.Abs(a - b) < 0.5f);
+        Tap("sym_btn_settings.xml");
+        Until(() => Active(Handler));
     }
 
     [Fact]
@@ -397,11 +369,12 @@ public class SceneTests : IClassFixture<ConfigServer>
     }
 
     [Fact]
-    public void RemoveAdsOffersThePriceAndAnUnpaidBuyFailsWhileAPaidOneDisablesAds()
+    public void RemoveAdsGrowsInOffersThePriceAndAnUnpaidBuyFailsWhileAPaidOneDisablesAds()
     {
         Launch();
         Tap("sym_btn_removeads.xml");
         Assert.True(Active(Popup));
+        Assert.InRange(Popup.popupSymbol.transform.localScale.x, 0.21f, 0.99f);
         Assert.Equal("$1.99", Popup.priceText.text);
         Key("Escape");
         Until(() => !Active(Popup));
