@@ -21,8 +21,6 @@ public class FlaTests
         GameObject go = new GameObject("loader");
         go.SetActive(false);
         FLALoader loader = go.AddComponent<FLALoader>();
-        loader.FLA = "test";
-        loader.fla = "test";
         loader.loadedSymbols.AddRange(symbols);
         go.SetActive(true);
         return loader;
