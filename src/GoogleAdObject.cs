@@ -98,6 +98,7 @@ public class GoogleAdObject : MonoBehaviour
 				adFinishedDelegate(false);
 				adFinishedDelegate = null;
 			}
+			this.rewardBasedVideo.LoadAd(GetAdRequest(), adUnitID);
 		};
 	}
 
@@ -115,6 +116,7 @@ public class GoogleAdObject : MonoBehaviour
 				adFinishedDelegate(true);
 				adFinishedDelegate = null;
 			}
+			RequestInterstitial(adUnitID);
 		};
 
 

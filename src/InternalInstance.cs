@@ -58,7 +58,7 @@ public class InternalInstance
 
     /// <summary>
     /// Strips each "&lt;&lt;&lt;...&gt;&gt;&gt;" span, for example "a&lt;&lt;&lt;b&gt;&gt;&gt;c"
-    /// becomes "ac"; an unclosed "&lt;&lt;&lt;" gives f of -1 and an invalid Remove.
+    /// becomes "ac"; an unclosed "&lt;&lt;&lt;" is stripped to the end.
     /// </summary>
     public static string RemoveFormatting(string text)
     {
@@ -67,9 +67,9 @@ public class InternalInstance
         int i = 0;
         while ((i = formattedText.IndexOf("<<<")) != -1)
         {
-            int f = formattedText.IndexOf(">>>");
+            int f = formattedText.IndexOf(">>>", i);
 
-            formattedText = formattedText.Remove(i, ((f + 3) - i));
+            formattedText = f == -1 ? formattedText.Remove(i) : formattedText.Remove(i, ((f + 3) - i));
         }
 
         return formattedText;

@@ -40,7 +40,7 @@ public class LayerSorter : MonoBehaviour
 		}
 		else
 		{
-			SortSymbolInstance(GetComponent<Fla.SymbolInstance>(), int.MaxValue);
+			SortSymbolInstance(GetComponent<Fla.SymbolInstance>(), 30000);
 		}
 	}
 

@@ -470,9 +470,10 @@ public class Player : MonoBehaviour
                 o.GetComponent<Fla.SymbolInstance>().Update();
 
                 var fail = true;
+                var tries = 0;
                 // Rerolls the position until it is at least 3 units from other active obstacles,
-                // the player and the exit; with too many obstacles for the space this never ends.
-                while (fail)
+                // the player and the exit; an obstacle with no room after 100 tries is left out.
+                while (fail && tries++ < 100)
                 {
                     GetPositionOnArc(bg, o.transform, Random.Range(0.05f, 0.33f));
                     fail = false;
@@ -496,6 +497,12 @@ public class Player : MonoBehaviour
                     {
                         fail = true;
                     }
+                }
+
+                if (fail)
+                {
+                    o.gameObject.SetActive(false);
+                    break;
                 }
             }
 

@@ -145,7 +145,7 @@ public class SoundPlayer : MonoBehaviour
 			// stopped, so the pool grows instead.
 			foreach (AudioSource s in oneShotSources)
 			{
-				if (!s.isPlaying)
+				if (!s.isPlaying && s != musicSource)
 				{
 					source = s;
 					break;
@@ -165,7 +165,7 @@ public class SoundPlayer : MonoBehaviour
 		AudioSource source = null;
 		foreach (AudioSource s in oneShotSources)
 		{
-			if (!s.isPlaying)
+			if (!s.isPlaying && s != musicSource)
 			{
 				source = s;
 				break;
@@ -286,7 +286,7 @@ public class SoundPlayer : MonoBehaviour
 				Destroy(tr);
 				toRemove.RemoveAt(0);
 			}
-			if (sources.Keys.Count == 0)
+			if (sources[go].Count == 0)
 			{
 				goToRemove.Add(go);
 			}
@@ -294,7 +294,6 @@ public class SoundPlayer : MonoBehaviour
 		while (goToRemove.Count != 0)
 		{
 			sources.Remove(goToRemove[0]);
-			Destroy(goToRemove[0]);
 			goToRemove.RemoveAt(0);
 		}
 	}

@@ -142,7 +142,7 @@ public class Stage : MonoBehaviour
 			for (int i = 0; i < go.transform.childCount; i++)
 			{
 				Transform child = go.transform.GetChild(i);
-				if (go.activeInHierarchy)
+				if (child.gameObject.activeInHierarchy)
 				{
 					SetSortingOrder(child.gameObject, idx--);
 					idx = Sort(child.gameObject, idx);

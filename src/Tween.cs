@@ -78,17 +78,21 @@ public class Tween
                 return -1;
             }
 
-            // Every listed array must hold at least one keyframe here, since an empty one would be
-            // indexed at -1 and throw. Scale and skew arrays are not included in the result.
-            return Mathf.Max(motionX[motionX.Length - 1].time,
-                     Mathf.Max(motionY[motionY.Length - 1].time,
-                     Mathf.Max(alpha[alpha.Length - 1].time,
-                     Mathf.Max(tintr[tintr.Length - 1].time,
-                     Mathf.Max(tintg[tintg.Length - 1].time,
-                     Mathf.Max(tintb[tintb.Length - 1].time,
-                     Mathf.Max(tint[tint.Length - 1].time,
-                     rotation[rotation.Length - 1].time)))))));
+            // An empty array counts as time 0. Scale and skew arrays are not included in the result.
+            return Mathf.Max(LastTime(motionX),
+                     Mathf.Max(LastTime(motionY),
+                     Mathf.Max(LastTime(alpha),
+                     Mathf.Max(LastTime(tintr),
+                     Mathf.Max(LastTime(tintg),
+                     Mathf.Max(LastTime(tintb),
+                     Mathf.Max(LastTime(tint),
+                     LastTime(rotation))))))));
         }
+    }
+
+    private static float LastTime(Value[] values)
+    {
+        return values.Length != 0 ? values[values.Length - 1].time : 0;
     }
 
     /// <summary>

@@ -112,6 +112,19 @@ public class AdTests : IDisposable
     }
 
     [Fact]
+    public void AdmobLoadsTheNextAdOnceOneCloses()
+    {
+        var ads = Build(0, "US");
+        NoFill(true, false, true, true);
+
+        for (int n = 0; n < 2; n++)
+        {
+            Assert.Contains("admob show interstitial", Logged(() => ads.ShowInterstitial(rewarded => { })));
+            Assert.Contains("admob show reward video", Logged(() => ads.PlayRewardVideo(rewarded => { })));
+        }
+    }
+
+    [Fact]
     public void RewardVideoThroughEachNetworkReportsOnce()
     {
         var ads = Build(0, "US");

@@ -95,6 +95,8 @@ public class FlaTests
         Assert.Equal(2 * before, after, 3);
         Assert.Equal(new Color(1, 0, 0, 1), colors[12]);
         Assert.Equal(Color.white, colors[8]);
+        // A block left open runs to the end, and the key drops it.
+        Assert.Equal("aa_", Text("aa <<<size=40", "aa").LocKitKey);
     }
 
     [Fact]
@@ -116,8 +118,17 @@ public class FlaTests
 
         Assert.False(instance.playing);
         Assert.Equal(1, counter.finished);
-        Assert.InRange(instance.firstFrame, 13.9f, 14f);
+        Assert.InRange(instance.firstFrame, 14.9f, 15f);
         Assert.Equal(2f, MeshOf(instance).bounds.size.x, 3);
+
+        // Looping backwards wraps to the label's end and counts each wrap.
+        instance.PlayAnimationReverse("start", true);
+        for (int i = 0; i < 20; i++)
+        {
+            EngineLoop.Step();
+            Assert.InRange(instance.playbackTime, 5f, 15f);
+        }
+        Assert.True(counter.finished > 1);
     }
 
     [Fact]

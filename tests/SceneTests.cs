@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using ChartboostSDK;
 using CloudOnce;
 using Fla;
@@ -129,10 +131,14 @@ public class SceneTests : IClassFixture<ConfigServer>
         get { return game.hud.pauseScreen; }
     }
 
+    static AudioSource Music
+    {
+        get { return (AudioSource)typeof(SoundPlayer).GetField("musicSource", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SoundPlayer.soundPlayer); }
+    }
+
     static bool MusicPlaying()
     {
-        var music = (AudioSource)typeof(SoundPlayer).GetField("musicSource", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SoundPlayer.soundPlayer);
-        return music != null && music.isPlaying;
+        return Music != null && Music.isPlaying;
     }
 
     // The text a field shows when its symbol is drawn as one mesh (SetText changes the symbol's data).
@@ -194,6 +200,13 @@ public class SceneTests : IClassFixture<ConfigServer>
 
         Assert.True(score > 0);
         Assert.True(int.Parse(game.hud.scoreText.text) > score);
+        Assert.All(UnityEngine.Object.FindObjectsOfType<Renderer>(), r => Assert.InRange(r.sortingOrder, short.MinValue, short.MaxValue));
+
+        // Every triangle of the portal, its round shapes' quads too, faces the same way.
+        Mesh portal = player.exit.GetComponent<MeshFilter>().sharedMesh;
+        int[] t = ((List<int[]>)typeof(Mesh).GetField("submeshes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(portal)).SelectMany(s => s).ToArray();
+        Vector3[] v = portal.vertices;
+        Assert.All(Enumerable.Range(0, t.Length / 3), i => Assert.True(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).z < 0));
     }
 
     [Fact]
@@ -219,6 +232,13 @@ public class SceneTests : IClassFixture<ConfigServer>
         Assert.InRange(player.exit.transform.position.magnitude, 4.3f, 4.5f);
         Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
         Assert.Empty(player.trail.GetComponent<MeshFilter>().sharedMesh.vertices);
+
+        // A level with more obstacles than the arena holds places those that fit, 3 apart.
+        var crowded = new Network.Config { levels = new[] { new Network.Level { score = 8, obstacle = 40 } } };
+        Assert.True(Task.Run(() => player.Init(false, game.arena, crowded)).Wait(10000));
+        var placed = UnityEngine.Object.FindObjectsOfType<Obstacle>().Select(o => o.transform.position).ToList();
+        Assert.InRange(placed.Count, 2, 39);
+        Assert.All(placed, p => Assert.Single(placed, q => (q - p).magnitude < 3f));
     }
 
     [Fact]
@@ -280,11 +300,13 @@ public class SceneTests : IClassFixture<ConfigServer>
 
         Tap("sym_btn_revive.xml");
         Assert.False(MusicPlaying());
+        SoundPlayer.soundPlayer.PlaySoundLoop("hit_wall");
         Until(() => player.GetComponent<Renderer>().enabled && !player.animating);
         Orbit(30);
 
         Assert.False(Active(game.gameOverScreen));
         Assert.True(Active(game.hud) && MusicPlaying());
+        Assert.Same(SoundPlayer.soundPlayer.music, Music.clip);
         Assert.True(player.Score > score);
     }
 

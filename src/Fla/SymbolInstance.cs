@@ -910,7 +910,7 @@ namespace Fla
                 {
                     float playbackLength = (playBackEnd - playBackStart);
                     // A zero-length loop cannot use the modulo, which would give NaN. Time then
-                    // just moves forward from the start.
+                    // holds at the start.
                     if (playbackLength != 0)
                     {
                         // Time is made relative to the start, advanced and wrapped, then shifted
@@ -918,16 +918,16 @@ namespace Fla
                         // 10.5%10 = 0.5, which becomes 10.5, and the wrap counts as finished.
                         playbackTime -= playBackStart;
                         playbackTime += Time.deltaTime * playbackFPS;
-                        if (playbackTime >= playbackLength)
+                        if (playbackTime >= playbackLength || playbackTime < 0)
                         {
                             animationFinished = true;
                         }
-                        playbackTime = playbackTime % playbackLength;
+                        playbackTime = (playbackTime % playbackLength + playbackLength) % playbackLength;
                         playbackTime = playbackTime + playBackStart;
                     }
                     else
                     {
-                        playbackTime = playBackStart + (playbackTime + Time.deltaTime * playbackFPS);
+                        playbackTime = playBackStart;
                     }
                 }
                 else
@@ -1072,7 +1072,7 @@ namespace Fla
             for (int iLayer = 0; iLayer < symbol.layers.Count; ++iLayer)
             {
                 float curTime = time;
-                float prevLocalTime = time;
+                float prevLocalTime = prevTime;
                 //run through layers from top to bottom in findeditor
                 InternalLayer layer = symbol.layers[symbol.layers.Count - iLayer - 1];
                 if (layer.name.StartsWith("no_export"))
@@ -1372,8 +1372,8 @@ namespace Fla
                                         myVertices.Add(new Vector3(max.x, max.y, 0));
                                         myIndices = new List<int>();
                                         myIndices.Add(0);
-                                        myIndices.Add(1);
                                         myIndices.Add(2);
+                                        myIndices.Add(1);
                                         myIndices.Add(1);
                                         myIndices.Add(2);
                                         myIndices.Add(3);
@@ -1900,8 +1900,6 @@ namespace Fla
                 {
                     if (f.name == animName)
                     {
-                        // Reverse uses index plus duration as the end, while PlayAnimation uses
-                        // duration minus one, so the two directions cover different ranges.
                         PlayReverse(f.index, (f.index + f.duration), loop);
                         break;
                     }
@@ -1931,7 +1929,7 @@ namespace Fla
                 {
                     if (f.name == animName)
                     {
-                        Play(f.index, (f.index + (f.duration - 1)), loop);
+                        Play(f.index, (f.index + f.duration), loop);
                         // Setting j past the end breaks out of the layer loop too, so only the
                         // first frame label found is played.
                         j = symbol.layers.Count;

@@ -72,10 +72,10 @@ namespace Fla {
                         playbackTime += Time.deltaTime * playbackFPS;
                         // For looping playback, time is mapped into the range from firstTime to
                         // lastTime. With a range of 0 to 10 and a time of 12, it becomes 2.
-                        playbackTime %= delta;
+                        playbackTime = (playbackTime % delta + delta) % delta;
                         playbackTime += firstTime;
                     } else {
-                        playbackTime = firstTime + (playbackTime + Time.deltaTime * playbackFPS);
+                        playbackTime = firstTime;
                     }
                 } else {
                     playbackTime = Mathf.Clamp(playbackTime + Time.deltaTime * playbackFPS, firstTime, lastTime);
@@ -328,13 +328,13 @@ namespace Fla {
             if (alignment == "left" || alignment == "center") {
                 left = 0;
             }
-            // "&amp;" is replaced first, so an escaped "&amp;lt;" ends up as "<", decoded twice.
-            text = text.Replace("&amp;", "&");
+            // "&amp;" is replaced last, so an escaped "&amp;lt;" ends up as "&lt;".
             text = text.Replace("&lt;", "<");
             text = text.Replace("&gt;", ">");
             text = text.Replace("&quot;", "\"");
             text = text.Replace("&apos;", "'");
             text = text.Replace("&#xD;", "\r");
+            text = text.Replace("&amp;", "&");
 
             CharacterInfo info;
             Quaternion invertRot = Quaternion.Inverse(localTransform.rotation);
@@ -476,9 +476,9 @@ namespace Fla {
             // the scale depends on the text being non-empty.
             float scalex = size0.x / size1.x;
             float scaley = size0.y / size1.y;
-            // The block only ever shrinks. For example, a box 200 wide holding text 250 wide gives
-            // a scale of 0.8, while narrower text keeps a scale of 1.
-            float scale = Mathf.Min(Mathf.Min(scalex, 1), 1);
+            // The block only ever shrinks, to fit both ways. For example, a box 200 wide holding
+            // text 250 wide gives a scale of 0.8, while smaller text keeps a scale of 1.
+            float scale = Mathf.Min(Mathf.Min(scalex, scaley), 1);
 
             // layouting might fail and positions are then outside of the 'text field' rectangle,
             // compensate this here.
@@ -549,12 +549,12 @@ namespace Fla {
         {
             string s = text;
             int i = 0;
-            // Each pass removes from the first "<<<" to the first ">>>". A string holding "<<<"
-            // but no ">>>" makes j equal -1.
+            // Each pass removes from the first "<<<" to the next ">>>", or to the end when it is
+            // not closed.
             while ((i = s.IndexOf("<<<")) != -1)
             {
-                int j = s.IndexOf(">>>");
-                s = s.Remove(i, j + 3 - i);
+                int j = s.IndexOf(">>>", i);
+                s = j == -1 ? s.Remove(i) : s.Remove(i, j + 3 - i);
             }
             return s;
         }
