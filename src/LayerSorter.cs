@@ -21,8 +21,8 @@ public class LayerSorter : MonoBehaviour
 		for (int i = 0; i < transform.childCount; i++)
 		{
 			Transform child = transform.GetChild(i);
-			Stage.SetSortingOrder(child.gameObject, idx);
-			idx = Stage.Sort(child.gameObject, idx--);
+			Stage.SetSortingOrder(child.gameObject, idx--);
+			idx = Stage.Sort(child.gameObject, idx);
 		}
 		return idx;
 	}
