@@ -472,8 +472,8 @@ public class Player : MonoBehaviour
                 var fail = true;
                 var tries = 0;
                 // Rerolls the position until it is at least 3 units from other active obstacles,
-                // the player and the exit; an obstacle with no room after 100 tries is left out.
-                while (fail && tries++ < 100)
+                // the player and the exit; an obstacle with no room after 100000 tries is left out.
+                while (fail && tries++ < 100000)
                 {
                     GetPositionOnArc(bg, o.transform, Random.Range(0.05f, 0.33f));
                     fail = false;

@@ -233,6 +233,14 @@ public class SceneTests : IClassFixture<ConfigServer>
         Assert.False(player.trail.GetComponent<EdgeCollider2D>().enabled);
         Assert.Empty(player.trail.GetComponent<MeshFilter>().sharedMesh.vertices);
 
+        // A level of 3 obstacles, which fit, gets all 3 every time.
+        var three = new Network.Config { levels = new[] { new Network.Level { score = 8, obstacle = 3 } } };
+        for (int i = 0; i < 300; i++)
+        {
+            player.Init(false, game.arena, three);
+            Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Obstacle>().Length);
+        }
+
         // A level with more obstacles than the arena holds places those that fit, 3 apart.
         var crowded = new Network.Config { levels = new[] { new Network.Level { score = 8, obstacle = 40 } } };
         Assert.True(Task.Run(() => player.Init(false, game.arena, crowded)).Wait(10000));
