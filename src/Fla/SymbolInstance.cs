@@ -182,7 +182,7 @@ namespace Fla
                 {
                     // This needs a parent that has a Layer component. The result is cached after
                     // the first lookup.
-                    layer = (Layer)transform.parent.GetComponent<Layer>();
+                    layer = transform.parent.GetComponent<Layer>();
                 }
 
                 return layer;
@@ -396,12 +396,12 @@ namespace Fla
             }
         }
 
-        void InvertMaskLayer(InternalSymbol s, string symbolName)
+        void InvertMaskLayer(InternalSymbol s, string layerName)
         {
 
             foreach (var l in s.layers)
             {
-                if (l.name == symbolName)
+                if (l.name == layerName)
                 {
                     l.inverseMask = true;
                 }
@@ -413,7 +413,7 @@ namespace Fla
                         if (!o.local || o.symbol == null)
                             continue;
 
-                        InvertMaskLayer(o.symbol, symbolName);
+                        InvertMaskLayer(o.symbol, layerName);
                     }
                 }
             }
@@ -752,9 +752,9 @@ namespace Fla
             update = true;
         }
 
-        public void SetSymbolScale(string symbolName, Vector3 localPosition)
+        public void SetSymbolScale(string symbolName, Vector3 localScale)
         {
-            SymbolScale(symbol, symbolName, localPosition);
+            SymbolScale(symbol, symbolName, localScale);
             update = true;
         }
 
@@ -782,15 +782,15 @@ namespace Fla
             update = true;
         }
 
-        public void SetSymbolFrame(string layer, float frame)
+        public void SetSymbolFrame(string symbolName, float frame)
         {
-            SetSymbolFrame(symbol, layer, frame);
+            SetSymbolFrame(symbol, symbolName, frame);
             update = true;
         }
 
-        public void SetSymbolFrame(string layer, string frame)
+        public void SetSymbolFrame(string symbolName, string frame)
         {
-            SetSymbolFrame(symbol, layer, frame);
+            SetSymbolFrame(symbol, symbolName, frame);
             update = true;
         }
 
@@ -828,10 +828,10 @@ namespace Fla
                 if (!opened)
                 {
                     MeshRenderer renderer = GetComponent<MeshRenderer>();
-                    MeshFilter mesh = GetComponent<MeshFilter>();
+                    MeshFilter meshFilter = GetComponent<MeshFilter>();
 
                     DestroyImmediate(renderer);
-                    DestroyImmediate(mesh);
+                    DestroyImmediate(meshFilter);
 
                     // Opening replaces the single combined mesh with child Layer objects, so this
                     // object's own renderer and mesh filter are removed first.
@@ -1007,7 +1007,6 @@ namespace Fla
             var submesh = submeshes[submeshIdx - 1];
 
             int oldVertexcount = vertices.Count;
-            int oldIndexCount = submesh.indices.Count;
             var instColor = new Color(color.x, color.y, color.z, color.w);
             for (int i = 0; i < sprite.vertices.Length; ++i)
             {
@@ -1073,7 +1072,7 @@ namespace Fla
             {
                 float curTime = time;
                 float prevLocalTime = prevTime;
-                //run through layers from top to bottom in findeditor
+                //run through layers from top to bottom in the Flash editor
                 InternalLayer layer = symbol.layers[symbol.layers.Count - iLayer - 1];
                 if (layer.name.StartsWith("no_export"))
                 {
@@ -1173,7 +1172,7 @@ namespace Fla
                     {
 
 
-                        //run through frames from bottom to top in findeditor
+                        //run through frames from bottom to top in the Flash editor
                         var frame = layer.frames[layer.frames.Count - i - 1];
 
                         if (
@@ -1204,7 +1203,7 @@ namespace Fla
 
                                 //apply instance transformation
 
-                                Matrix4x4 transform = Matrix4x4.identity;
+                                Matrix4x4 instanceMatrix = Matrix4x4.identity;
                                 Vector3 localPosition = instance.localPosition;
                                 Quaternion localRotation = Quaternion.Euler(0, 0, -instance.localRotation);
                                 Vector3 localScale = instance.localScale;
@@ -1240,20 +1239,20 @@ namespace Fla
                                 // rotate and scale, move the pivot back, then translate to the
                                 // local position.
                                 Matrix4x4 localTransformMatrix = Matrix4x4.Rotate(localRotation) * Matrix4x4.Scale(localScale);
-                                transform = Matrix4x4.Translate(-instance.transformationPoint);
-                                transform = localTransformMatrix * transform;
-                                transform = Matrix4x4.Translate(instance.transformationPoint) * transform;
+                                instanceMatrix = Matrix4x4.Translate(-instance.transformationPoint);
+                                instanceMatrix = localTransformMatrix * instanceMatrix;
+                                instanceMatrix = Matrix4x4.Translate(instance.transformationPoint) * instanceMatrix;
 
-                                transform = Matrix4x4.Translate(localPosition) * transform;
+                                instanceMatrix = Matrix4x4.Translate(localPosition) * instanceMatrix;
 
 
 
                                 bool symbolRendered = false;
 
-                                Matrix4x4 transformationMatrix = parentTransform * transform;
+                                Matrix4x4 transformationMatrix = parentTransform * instanceMatrix;
                                 Vector4 instColor = instanceColor;
                                 instColor.w *= tweenAlpha;
-                                Vector3 localTransformationPoint2 = Vector3.zero;
+                                Vector3 childTransformationPoint = Vector3.zero;
 
                                 Vector4 instTintColor = tweenTint;
                                 // A tween with a valid tint takes priority. Otherwise a non-zero
@@ -1332,7 +1331,6 @@ namespace Fla
                                     submesh = submeshes[submeshIdx - 1];
 
                                     oldVertexcount = vertices.Count;
-                                    int oldIndexCount = submesh.indices.Count;
 
 
                                     List<int> myIndices;
@@ -1395,8 +1393,8 @@ namespace Fla
                                             vertices.Add(v);
 
                                             Color c = myColors[k];
-                                            Color c2 = new Color(c.r * shapeColor.r, c.g * shapeColor.g, c.b * shapeColor.b, c.a * shapeColor.a);
-                                            colors.Add(c2);
+                                            Color vertexColor = new Color(c.r * shapeColor.r, c.g * shapeColor.g, c.b * shapeColor.b, c.a * shapeColor.a);
+                                            colors.Add(vertexColor);
                                             tint.Add(instTintColor);
                                             uvs.Add(myUVs[k]);
                                         }
@@ -1423,13 +1421,13 @@ namespace Fla
                                     {
                                         RenderSymbol(
                                             instance.firstFrame, instance.firstFrame,
-                                            instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                            instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                             stencilWriteIndex, stencilTestIndex,
                                             layerIsMask, layerIsMasked, layerIsInverse);
                                     }
                                     else if (instance.loop == Loop.Loop)
                                     {
-                                        RenderSymbol((instance.firstFrame + (curTime - frame.index)) % instance.symbol.GetLength(), (instance.firstFrame + (prevLocalTime - frame.index)) % instance.symbol.GetLength(), instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                        RenderSymbol((instance.firstFrame + (curTime - frame.index)) % instance.symbol.GetLength(), (instance.firstFrame + (prevLocalTime - frame.index)) % instance.symbol.GetLength(), instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                              stencilWriteIndex, stencilTestIndex,
                                             layerIsMask, layerIsMasked, layerIsInverse);
 
@@ -1437,7 +1435,7 @@ namespace Fla
                                     else
                                     {
                                         RenderSymbol(instance.firstFrame + (curTime - frame.index), instance.firstFrame + (prevLocalTime - frame.index),
-                                            instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                            instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                              stencilWriteIndex, stencilTestIndex,
                                             layerIsMask, layerIsMasked, layerIsInverse);
                                     }
@@ -1459,13 +1457,13 @@ namespace Fla
                                         {
                                             RenderSymbol(
                                                 instance.firstFrame, instance.firstFrame,
-                                                instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                                instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                                 stencilWriteIndex, stencilTestIndex,
                                                 layerIsMask, layerIsMasked, layerIsInverse);
                                         }
                                         else if (instance.loop == Loop.Loop)
                                         {
-                                            RenderSymbol((instance.firstFrame + (curTime - frame.index)) % instance.symbol.GetLength(), (instance.firstFrame + (prevLocalTime - frame.index)) % instance.symbol.GetLength(), instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                            RenderSymbol((instance.firstFrame + (curTime - frame.index)) % instance.symbol.GetLength(), (instance.firstFrame + (prevLocalTime - frame.index)) % instance.symbol.GetLength(), instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                                  stencilWriteIndex, stencilTestIndex,
                                                 layerIsMask, layerIsMasked, layerIsInverse);
 
@@ -1473,7 +1471,7 @@ namespace Fla
                                         else
                                         {
                                             RenderSymbol(instance.firstFrame + (curTime - frame.index), instance.firstFrame + (prevLocalTime - frame.index),
-                                                instance.symbol, transformationMatrix, instColor, instTintColor, localTransformationPoint2,
+                                                instance.symbol, transformationMatrix, instColor, instTintColor, childTransformationPoint,
                                                 stencilWriteIndex, stencilTestIndex,
                                                 layerIsMask, layerIsMasked, layerIsInverse);
                                         }
@@ -1525,7 +1523,7 @@ namespace Fla
                                         // This uses the local transform without the parent pivot,
                                         // with the text box offset applied first, so glyph
                                         // positions are taken relative to the text field's corner.
-                                        Matrix4x4 textMatrix = parentTransform * (transform * Matrix4x4.TRS(textOffset, Quaternion.identity, Vector3.one));
+                                        Matrix4x4 textMatrix = parentTransform * (instanceMatrix * Matrix4x4.TRS(textOffset, Quaternion.identity, Vector3.one));
                                         TextInstance.RenderText(textMatrix, instanceColor, instColor, instTintColor, f, text, instance.size, instance.top, instance.left, instance.width, instance.height, instance.alignment, instance.flags, ref vertices, ref uvs, ref colors, ref submeshes[submeshIdx - 1].indices, ref tint);
                                     }
                                     else if (instance.instancename != null)
@@ -1631,7 +1629,7 @@ namespace Fla
                         {
                             for (int i = 0; i < layer.frames.Count; ++i)
                             {
-                                //run through frames from bottom to top in findeditor
+                                //run through frames from bottom to top in the Flash editor
                                 var frame = layer.frames[layer.frames.Count - i - 1];
                                 if (prevLocalTime < frame.index && frame.index <= curTime)
                                 {
@@ -1695,26 +1693,25 @@ namespace Fla
             }
             else
             {
-                var fframe = time;
 
 
 				// The mesh is rebuilt only when a motion tween exists, an update was requested, or
 				// the frame changed, so a still frame reuses the mesh already built.
 				if (symbol.hasMotionTween
 					|| update
-					|| fframe != lastFrame
+					|| time != lastFrame
 					)
 				{
-					MeshRenderer mrenderer = GetComponent<MeshRenderer>();
-					MeshFilter mmesh = GetComponent<MeshFilter>();
+					MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
+					MeshFilter meshFilter = GetComponent<MeshFilter>();
 
-					if (mrenderer == null)
-						mrenderer = gameObject.AddComponent<MeshRenderer>();
+					if (meshRenderer == null)
+						meshRenderer = gameObject.AddComponent<MeshRenderer>();
 
-					if (mmesh == null)
-						mmesh = gameObject.AddComponent<MeshFilter>();
+					if (meshFilter == null)
+						meshFilter = gameObject.AddComponent<MeshFilter>();
 
-					this.renderer = mrenderer;
+					this.renderer = meshRenderer;
 					// The vertex and submesh buffers are static and shared by every instance. They
 					// are reset here, and they are valid only until the next instance rebuilds its
 					// mesh.
@@ -1767,8 +1764,6 @@ namespace Fla
 						// from earlier rebuilds and are left out.
 						myMesh.subMeshCount = submeshIdx;
 						{
-							int subm = 0;
-
 							{
 								Material[] mats = new Material[submeshIdx];
 								for (int subMeshInd = 0; subMeshInd < submeshIdx; ++subMeshInd)
@@ -1777,16 +1772,15 @@ namespace Fla
 									if (indexbuffer.Length < submesh.indices.Count)
 										indexbuffer = new int[submesh.indices.Count];
 									submesh.indices.CopyTo(indexbuffer);
-									myMesh.SetTriangles(submesh.indices, subm);
-									mats[subm] = submesh.material;
-									subm++;
+									myMesh.SetTriangles(submesh.indices, subMeshInd);
+									mats[subMeshInd] = submesh.material;
 								}
 
 								// Setting materials gives one material per submesh, in the same
 								// order that consecutive material changes were recorded while
 								// rendering.
-								mrenderer.materials = mats;
-								lastFrame = fframe;
+								meshRenderer.materials = mats;
+								lastFrame = time;
 							}
 						}
 					}
@@ -1989,7 +1983,7 @@ namespace Fla
         public void PlayRandomSoundOnLayers(List<string> layers)
         {
 
-            var s = soundLayers;
+            var savedSoundLayers = soundLayers;
             List<InternalFrame> soundsToPlay = new List<InternalFrame>();
 
             // soundLayers is swapped in for the walk, because the filter reads the field. It is
@@ -2001,17 +1995,17 @@ namespace Fla
             {
                 SoundPlayer.soundPlayer.PlaySoundRandom(gameObject, soundsToPlay, loader, false);
             }
-            soundLayers = s;
+            soundLayers = savedSoundLayers;
         }
 
         public void PlayRandomSoundOnLayers(InternalSymbol symbol, List<string> layers, List<InternalFrame> soundsToPlay)
         {
             for (int j = 0; j < symbol.layers.Count; ++j)
             {
-                InternalLayer layer1 = symbol.layers[j];
-                for (int i = 0; i < layer1.frames.Count; ++i)
+                InternalLayer internalLayer = symbol.layers[j];
+                for (int i = 0; i < internalLayer.frames.Count; ++i)
                 {
-                    InternalFrame frame = layer1.frames[i];
+                    InternalFrame frame = internalLayer.frames[i];
                     foreach (var o in frame.objects)
                     {
                         if (o.symbol != null)
@@ -2019,7 +2013,7 @@ namespace Fla
                             PlayRandomSoundOnLayers(o.symbol, layers, soundsToPlay);
                         }
                     }
-					if (soundLayers == null || soundLayers.Contains(layer1.name))
+					if (soundLayers == null || soundLayers.Contains(internalLayer.name))
 					{
 						if (frame.soundName != null && frame.soundName.Length != 0)
 						{
