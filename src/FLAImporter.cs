@@ -71,13 +71,13 @@ public class InternalFrame
                         // Each child name is tried in turn, e.g. with "Hero" and "Hero_0" already
                         // under the layer, this picks "Hero_1". symbolGO is still null here, so
                         // every existing child counts as a clash.
-                        bool test = true;
+                        bool nameTaken = true;
 
                         int i = 0;
 
-                        while (test)
+                        while (nameTaken)
                         {
-                            test = false;
+                            nameTaken = false;
 
                             for (int j = 0; j < layer.transform.childCount; j++)
                             {
@@ -87,13 +87,13 @@ public class InternalFrame
                                 {
                                     if (nameString == go.name)
                                     {
-                                        test = true;
+                                        nameTaken = true;
                                         break;
                                     }
                                 }
                             }
 
-                            if (test)
+                            if (nameTaken)
                             {
                                 // The suffix is added to the full symbol name and then cut back to
                                 // the last path segment, so "ui/Hero.xml" becomes "Hero.xml_0".
@@ -122,21 +122,21 @@ public class InternalFrame
                         // angle.
                         payload.transform.localEulerAngles = new Vector3(0, 0, -instance.localRotation);
 
-                        SymbolInstance insInstance = payload.GetComponent<SymbolInstance>();
+                        SymbolInstance symbolInstance = payload.GetComponent<SymbolInstance>();
 
-                        insInstance.firstFrame = instance.firstFrame;
-                        insInstance.loop = instance.loop;
+                        symbolInstance.firstFrame = instance.firstFrame;
+                        symbolInstance.loop = instance.loop;
                         // The alpha channel of the tint carries tintMultiplier, not the colour's
                         // own alpha.
-                        insInstance.tintColor = new Vector4(instance.tintColor.r, instance.tintColor.g, instance.tintColor.b, instance.tintMultiplier);
+                        symbolInstance.tintColor = new Vector4(instance.tintColor.r, instance.tintColor.g, instance.tintColor.b, instance.tintMultiplier);
 
                         // The initial transform is captured only after the instance values are
                         // applied, so it is the authored rest pose.
-                        insInstance.initPosition = payload.transform.localPosition;
-                        insInstance.initRotation = payload.transform.localRotation;
-                        insInstance.initScale = payload.transform.localScale;
+                        symbolInstance.initPosition = payload.transform.localPosition;
+                        symbolInstance.initRotation = payload.transform.localRotation;
+                        symbolInstance.initScale = payload.transform.localScale;
 
-                        insInstance.transformationPoint = instance.transformationPoint;
+                        symbolInstance.transformationPoint = instance.transformationPoint;
                         break;
                     }
                 }
@@ -178,10 +178,9 @@ public class InternalFrame
                 }
                 else if (instance.instancename != null && loader.HasBitmap(instance.instancename))
                 {
-                    // A bitmap is placed only when a sprite resolves. Otherwise only the unused
-                    // "error" placeholder is built, and no payload is added for this object.
+                    // A bitmap is placed only when a sprite resolves. Otherwise no payload is
+                    // added for this object.
                     InternalSprite sprite = instance.sprite;
-                    InternalInstance inst = null;
 
                     if (sprite == null)
                     {
@@ -234,26 +233,18 @@ public class InternalFrame
                     {
                         // When the instance has no name, the symbol-style name with ".xml"
                         // appended is used instead.
-                        string xName = instance.name;
+                        string bitmapName = instance.name;
 
-                        if (xName == null)
-                            xName = instanceName;
+                        if (bitmapName == null)
+                            bitmapName = instanceName;
 
-                        inst = new InternalInstance();
-                        inst.name = sprite.sprite.name;
-
-                        payload = loader.CreateBitmapInstance(string.Empty, xName, sprite,layer.GetComponent<Layer>());
+                        payload = loader.CreateBitmapInstance(string.Empty, bitmapName, sprite,layer.GetComponent<Layer>());
                         payload.transform.SetSiblingIndex(0);
                         payload.transform.parent = layer.transform;
 
                         payload.transform.localPosition = instance.localPosition;
                         payload.transform.localScale = instance.localScale;
                         payload.transform.localEulerAngles = new Vector3(0, 0, -instance.localRotation);
-                    }
-                    else
-                    {
-                        inst = new InternalInstance();
-                        inst.name = "error";
                     }
                 }
                 else if (instance.points != null && instance.points.Length != 0)
@@ -331,13 +322,13 @@ public class InternalFrame
             {
                 string nameString = payload.name;
                 
-                bool test = true;
+                bool nameTaken = true;
 
                 int i = 0;
 
-                while (test)
+                while (nameTaken)
                 {
-                    test = false;
+                    nameTaken = false;
 
                     for (int j = 0; j < layer.transform.childCount; j++)
                     {
@@ -347,13 +338,13 @@ public class InternalFrame
                         {
                             if (nameString == go.name)
                             {
-                                test = true;
+                                nameTaken = true;
                                 break;
                             }
                         }
                     }
 
-                    if (test)
+                    if (nameTaken)
                     {
                         // The suffix always builds on the original name, so the candidates are
                         // "Box", "Box_0", "Box_1" and so on, not "Box_0_1".
@@ -671,7 +662,7 @@ public class InternalSymbol
             {
                 List<Vector3> vertices = new List<Vector3>(4);
                 List<Vector2> uvs = new List<Vector2>(4);
-                List<Vector4> manif = new List<Vector4>(4);
+                List<Vector4> tint = new List<Vector4>(4);
                 List<Color> colors = new List<Color>(4);
 
                 List<int> triangles = new List<int>(6);
@@ -680,8 +671,8 @@ public class InternalSymbol
                 // factory.
                 Material material = FLALoader.GetStencilTestAndWriteMaterialForClear(FLALoader.Loader.stencilClearMaterial, 1, 1);
 
-                // The lists are still empty here, so g is 0 and the indices are 0 to 3.
-                int g = colors.Count;
+                // The lists are still empty here, so oldVertexCount is 0 and the indices are 0 to 3.
+                int oldVertexCount = colors.Count;
 
                 // The quad spans -1 to 1 on X and Y.
                 vertices.Add(new Vector3(-1, -1, 0));
@@ -694,10 +685,10 @@ public class InternalSymbol
                 colors.Add(Color.white);
                 colors.Add(Color.white);
 
-                manif.Add(Vector4.zero);
-                manif.Add(Vector4.zero);
-                manif.Add(Vector4.zero);
-                manif.Add(Vector4.zero);
+                tint.Add(Vector4.zero);
+                tint.Add(Vector4.zero);
+                tint.Add(Vector4.zero);
+                tint.Add(Vector4.zero);
 
                 uvs.Add(Vector2.zero);
                 uvs.Add(Vector2.zero);
@@ -705,8 +696,8 @@ public class InternalSymbol
                 uvs.Add(Vector2.zero);
 
                 // These are two triangles, (0,1,2) and (2,1,3), that cover the quad.
-                triangles.Add(g + 0); triangles.Add(g + 1); triangles.Add(g + 2);
-                triangles.Add(g + 2); triangles.Add(g + 1); triangles.Add(g + 3);
+                triangles.Add(oldVertexCount + 0); triangles.Add(oldVertexCount + 1); triangles.Add(oldVertexCount + 2);
+                triangles.Add(oldVertexCount + 2); triangles.Add(oldVertexCount + 1); triangles.Add(oldVertexCount + 3);
 
                 MeshRenderer mr = payload.GetComponent<MeshRenderer>();
                 MeshFilter mf = payload.GetComponent<MeshFilter>();
@@ -730,7 +721,7 @@ public class InternalSymbol
                 mesh.SetUVs(0, uvs);
                 mesh.SetColors(colors);
                 // UV channel 1 gets zero vectors, matching the four vertices.
-                mesh.SetUVs(1, manif);
+                mesh.SetUVs(1, tint);
                 mesh.SetIndices(triangles.ToArray(), MeshTopology.Triangles, 0);
 
                 mr.material = material;
@@ -768,11 +759,11 @@ public class InternalSymbol
         // is opened, overriding the open argument.
         if (loader.tmpParent != null)
         {
-            GameObject baseO = loader.FindBase(path);
+            GameObject baseObject = loader.FindBase(path);
 
-            if (baseO != null && baseO.GetComponent<SymbolInstance>() != null)
+            if (baseObject != null && baseObject.GetComponent<SymbolInstance>() != null)
             {
-                SymbolInstance ins = baseO.GetComponent<SymbolInstance>();
+                SymbolInstance ins = baseObject.GetComponent<SymbolInstance>();
 
                 open = ins.opened;
             }
@@ -783,12 +774,12 @@ public class InternalSymbol
             Open(obj, loader, path);
         }
 
-        SymbolInstance ii = obj.AddComponent<SymbolInstance>();
+        SymbolInstance symbolInstance = obj.AddComponent<SymbolInstance>();
 
-        ii.symbol = this;
-        ii.loader = loader;
-        ii.open = open;
-        ii.opened = open;
+        symbolInstance.symbol = this;
+        symbolInstance.loader = loader;
+        symbolInstance.open = open;
+        symbolInstance.opened = open;
 
         return obj;
     }

@@ -62,17 +62,17 @@ public class InternalInstance
     /// </summary>
     public static string RemoveFormatting(string text)
     {
-        string formattedText = text;
+        string plainText = text;
 
         int i = 0;
-        while ((i = formattedText.IndexOf("<<<")) != -1)
+        while ((i = plainText.IndexOf("<<<")) != -1)
         {
-            int f = formattedText.IndexOf(">>>", i);
+            int end = plainText.IndexOf(">>>", i);
 
-            formattedText = f == -1 ? formattedText.Remove(i) : formattedText.Remove(i, ((f + 3) - i));
+            plainText = end == -1 ? plainText.Remove(i) : plainText.Remove(i, ((end + 3) - i));
         }
 
-        return formattedText;
+        return plainText;
     }
     /// <summary>
     /// Spaces and line breaks become underscores and entities are decoded, before the formatting is
@@ -82,9 +82,7 @@ public class InternalInstance
     {
         get
         {
-            string key = string.Empty;
-
-            key = instancename.Replace('\r', '_');
+            string key = instancename.Replace('\r', '_');
             key = key.Replace('\n', '_');
             key = key.Replace(' ', '_');
             key = key.Replace("&amp;", "&");

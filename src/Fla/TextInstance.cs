@@ -202,12 +202,12 @@ namespace Fla {
         };
 
         // calculate the position to the start of the next line
-        private static void GetLinedata(    string text, int start, TextFlags flags, Font font, Matrix4x4 localTransform, Vector3 pos, float s, Vector3 rectMin, Vector3 rectMax,
+        private static void GetLinedata(    string text, int start, TextFlags flags, Font font, Matrix4x4 localTransform, Vector3 pos, float fontScale, Vector3 rectMin, Vector3 rectMax,
 											ref float currentLineHeight, ref int nextLineBreak ) {
             nextLineBreak = -1;
             // The line height starts at the font ascent and only grows when inline formatting sets
             // a larger size.
-            currentLineHeight = font.ascent * s;
+            currentLineHeight = font.ascent * fontScale;
             Vector3 max = Vector3.one * float.MinValue;
             Vector3 min = Vector3.one * float.MaxValue;
             List<WordBrake> wordbrakes = new List<WordBrake>();
@@ -216,10 +216,10 @@ namespace Fla {
                 // of them raises the line height.
                 if (i + 2 < text.Length && text[i] == '<' && text[i + 1] == '<' && text[i + 2] == '<') {
                     // inline formating info, don't print just parse and update data
-                    float s2 = 0;
+                    float formatSize = 0;
                     Color color = Color.white;
-                    i = GetFormatting(text, i, ref s2, ref color);
-                    currentLineHeight = Mathf.Max(currentLineHeight, font.ascent * ((float)s2 / font.fontSize));
+                    i = GetFormatting(text, i, ref formatSize, ref color);
+                    currentLineHeight = Mathf.Max(currentLineHeight, font.ascent * (formatSize / font.fontSize));
                     continue;
                 }
                 // A carriage return ends measuring, so a line is never wrapped past an explicit
@@ -233,44 +233,44 @@ namespace Fla {
                     wordbrakes.Add(new WordBrake(max.x, i));
                 }
                 CharacterInfo info;
-                // Glyph data is asked for at a fixed size of 60 and scaled by s. Characters
+                // Glyph data is asked for at a fixed size of 60 and scaled by fontScale. Characters
                 // missing from the font take up no width.
                 if (font.GetCharacterInfo(text[i], out info, 60, FLALoader.fontStyle)) {
 
                     Vector3 v;
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minY,  -info.minX, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minY,  -info.minX, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     } else {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minX,  -info.minY, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minX,  -info.minY, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     }
                     max = Vector3.Max(max, v);
                     min = Vector3.Min(min, v);
 
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxY,  -info.minX, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxY,  -info.minX, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     } else {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxX,  -info.minY, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxX,  -info.minY, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     }
                     max = Vector3.Max(max, v);
                     min = Vector3.Min(min, v);
 
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxY,  -info.maxX, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxY,  -info.maxX, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     } else {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxX,  -info.maxY, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.maxX,  -info.maxY, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     }
                     max = Vector3.Max(max, v);
                     min = Vector3.Min(min, v);
 
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minY,  -info.maxX, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minY,  -info.maxX, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     } else {
-                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minX,  -info.maxY, 0) * s) + new Vector3(0, currentLineHeight, 0);
+                        v = localTransform.MultiplyPoint(pos + new Vector3(info.minX,  -info.maxY, 0) * fontScale) + new Vector3(0, currentLineHeight, 0);
                     }
                     max = Vector3.Max(max, v);
                     min = Vector3.Min(min, v);
 
-                    pos += new Vector3(info.advance * s, 0, 0);
+                    pos += new Vector3(info.advance * fontScale, 0, 0);
                 }            
             }
             // The line is wrapped only if it is wider than the box. The search runs from the last
@@ -316,7 +316,7 @@ namespace Fla {
             // 		NOTE: From 'c' Ideally the SizeOfMargin should be zero which indicates the Font and Textfield have same Bouding box
             // 		Hence, Perfectly scaled Font can be achived only by matching Calculation from 'a' and 'b'.
 
-            float fontScale = (float)size/(float)font.fontSize;
+            float fontScale = size/(float)font.fontSize;
             if (text == null) {
                 return;
             }
@@ -341,7 +341,7 @@ namespace Fla {
 
             // add empty vertices to the start to let us generate UV coordinates and
             // Bounding box for the complete textblock(unaltered) and we use the same bounding box for all the children
-            int m = vertices.Count;
+            int vertexStart = vertices.Count;
             // This first quad has a zero vertex colour and is never rearranged, because every
             // later pass starts at the index taken after it. Its corners give the box that
             // wrapping, alignment and scaling measure against.
@@ -349,10 +349,10 @@ namespace Fla {
 
             // before we go into the game of finding line breaks, apply the rotation IStransform on the bounding box.
             // Then we can perform the calculation and finally inverse the rotation.
-            Vector3 unrot0 = invertRot * vertices[m];
-            Vector3 unrot1 = invertRot * vertices[m+1];
-            Vector3 unrot2 = invertRot * vertices[m+2];
-            Vector3 unrot3 = invertRot * vertices[m+3];
+            Vector3 unrot0 = invertRot * vertices[vertexStart];
+            Vector3 unrot1 = invertRot * vertices[vertexStart+1];
+            Vector3 unrot2 = invertRot * vertices[vertexStart+2];
+            Vector3 unrot3 = invertRot * vertices[vertexStart+3];
 
             Vector3 aabbmin = Vector3.Min( unrot0, Vector3.Min( unrot1, Vector3.Min(unrot2, unrot3)));
             Vector3 aabbmax = Vector3.Max( unrot0, Vector3.Max( unrot1, Vector3.Max(unrot2, unrot3)));
@@ -361,9 +361,9 @@ namespace Fla {
             int nextLineBreak = -1;
 
             int lines = 1;
-            // From here on m marks the first glyph vertex. Each printed glyph adds exactly four
-            // vertices, so glyph k starts at m + k * 4.
-            m = vertices.Count;
+            // From here on vertexStart marks the first glyph vertex. Each printed glyph adds exactly
+            // four vertices, so glyph k starts at vertexStart + k * 4.
+            vertexStart = vertices.Count;
             float nextLineHeight = 0;
             Vector3 linestart = Vector3.zero;
             int spaceHoldersProcessed = 0;
@@ -378,7 +378,7 @@ namespace Fla {
                     i = GetFormatting(text, i, ref size2, ref color);
                     // Inline formatting sets a new absolute scale for all later glyphs. It never
                     // multiplies the scale already in use.
-                    fontScale = (float)size2/(float)font.fontSize;
+                    fontScale = size2/(float)font.fontSize;
                     localColor = parentColor * color;
                     continue;
                 }
@@ -395,7 +395,7 @@ namespace Fla {
                     linestart.x = 0;
 
                     // adjust the position of the next line correctly
-                    ArrangeLine(localTransform, flags, m + lastSpaceHolder * 4, m + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
+                    ArrangeLine(localTransform, flags, vertexStart + lastSpaceHolder * 4, vertexStart + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
                     lastSpaceHolder = spaceHoldersProcessed;
 
                     GetLinedata(text, i + 1, flags, font, localTransform, linestart, fontScale, aabbmin, aabbmax, ref nextLineHeight, ref nextLineBreak);
@@ -429,12 +429,12 @@ namespace Fla {
                     uvs.Add(info.uvTopRight);
                     uvs.Add(info.uvTopLeft);
 
-                    indices.Add(m + spaceHoldersProcessed * 4);
-                    indices.Add(m + spaceHoldersProcessed * 4 + 2);
-                    indices.Add(m + spaceHoldersProcessed * 4 + 1);
-                    indices.Add(m + spaceHoldersProcessed * 4);
-                    indices.Add(m + spaceHoldersProcessed * 4 + 3);
-                    indices.Add(m + spaceHoldersProcessed * 4 + 2);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4 + 2);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4 + 1);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4 + 3);
+                    indices.Add(vertexStart + spaceHoldersProcessed * 4 + 2);
 
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
                         // In vertical mode every glyph moves by the same fixed step taken from the
@@ -448,7 +448,7 @@ namespace Fla {
                     if ((flags & TextFlags.PrintVertical) == TextFlags.PrintVertical) {
                         // In vertical mode each glyph is treated as its own line, so it is centred
                         // one at a time.
-                        ArrangeLine(localTransform, flags, m + lastSpaceHolder * 4, m + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
+                        ArrangeLine(localTransform, flags, vertexStart + lastSpaceHolder * 4, vertexStart + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
                         lastSpaceHolder = spaceHoldersProcessed;
                     }
                 }
@@ -456,26 +456,26 @@ namespace Fla {
 
             // Adjust the horizontal position to make the lines centered/left/right aligned, depends on the 'alignment' settings in input xml
             // lines adjusted on last single line bounding box (last "group of vertices(vertices+startIndex:4)") which got pushed from GetLinedata()
-            ArrangeLine(localTransform, flags, m + lastSpaceHolder * 4, m + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
+            ArrangeLine(localTransform, flags, vertexStart + lastSpaceHolder * 4, vertexStart + spaceHoldersProcessed * 4, ref vertices, left , width, height, alignment, aabbmin, aabbmax);
 
             // Scale down the block if the all the text doesn't fit into the block
             Vector3 pos;
             Vector3 min = new Vector3( 100000, 100000, 100000);
             Vector3 max = new Vector3(-100000, -100000, -100000);
 
-            for (int i = m; i < vertices.Count; ++i) {
+            for (int i = vertexStart; i < vertices.Count; ++i) {
                 // This makes sense, the translation matrices should have the same scaling factor
                 pos = invertRot * vertices[i];
                 min = Vector3.Min(pos, min);
                 max = Vector3.Max(pos, max);
             }
 
-            Vector3 size0 = aabbmax - aabbmin;
-            Vector3 size1 = max - min;
-            // If no glyph is drawn, size1 is negative and the division gives a negative ratio, so
+            Vector3 boxSize = aabbmax - aabbmin;
+            Vector3 textSize = max - min;
+            // If no glyph is drawn, textSize is negative and the division gives a negative ratio, so
             // the scale depends on the text being non-empty.
-            float scalex = size0.x / size1.x;
-            float scaley = size0.y / size1.y;
+            float scalex = boxSize.x / textSize.x;
+            float scaley = boxSize.y / textSize.y;
             // The block only ever shrinks, to fit both ways. For example, a box 200 wide holding
             // text 250 wide gives a scale of 0.8, while smaller text keeps a scale of 1.
             float scale = Mathf.Min(Mathf.Min(scalex, scaley), 1);
@@ -493,7 +493,7 @@ namespace Fla {
             anchor = Quaternion.Inverse(invertRot) * anchor;
 
             // scaling the 'text block' around its center
-            for (int i = m; i < vertices.Count; ++i) {
+            for (int i = vertexStart; i < vertices.Count; ++i) {
                 // vertices[i]*scale + anchor*(1-scale) scales each point about the anchor. With
                 // anchor x 100 and scale 0.5, x 300 becomes 200.
                 vertices[i] = vertices[i] * scale; // scaling is around
@@ -503,7 +503,7 @@ namespace Fla {
             // move the text to correct height
             min = new Vector3( 100000, 100000, 100000);
             max = new Vector3(-100000, -100000, -100000);
-            for (int i = m; i < vertices.Count; ++i) {
+            for (int i = vertexStart; i < vertices.Count; ++i) {
                 min = Vector3.Min(vertices[i], min);
                 max = Vector3.Max(vertices[i], max);
             }
@@ -514,17 +514,17 @@ namespace Fla {
             min.y = h0;
             float h1 = localTransform.MultiplyPoint(new Vector3(0, fontScale * font.ascent * lines)).y;
             max.y = h1;
-            Vector3 pos2 = new Vector3(localTransform.m03, localTransform.m13, 0);
-            pos2 += localTransform.MultiplyVector(new Vector3(width, height, 0) / 2);
+            Vector3 boxCenter = new Vector3(localTransform.m03, localTransform.m13, 0);
+            boxCenter += localTransform.MultiplyVector(new Vector3(width, height, 0) / 2);
             Vector3 middle = (max + min) / 2;
-            Vector3 move = pos2 - middle;
+            Vector3 move = boxCenter - middle;
             // Only centred text is moved sideways here. Left and right text keeps the x it got
             // from ArrangeLine.
             if (alignment != "center") {
                 move.x = 0;
             }
             move.y = 0;
-            for (int i = m; i < vertices.Count; ++i) {
+            for (int i = vertexStart; i < vertices.Count; ++i) {
                 vertices[i] = vertices[i] + move;
             }
         }
@@ -563,10 +563,9 @@ namespace Fla {
             get {
                 // make sure to sync the characters removed with 
                 // the J_MakeButton command and the J_IfTextEquals comands
-                string s = string.Empty;
                 // Spaces and line breaks all become "_", so keys that differ only in those
                 // characters match the same entry.
-                s = key.Replace("\r", "_");
+                string s = key.Replace("\r", "_");
                 s = s.Replace("\n", "_");
                 s = s.Replace(" ", "_");
                 s = s.Replace("&amp;", "&");
@@ -586,10 +585,8 @@ namespace Fla {
                 time = playbackTime;
             }
 
-            float scaledTime = time;
-
-            if (update || scaledTime != lastFrame) {
-                lastFrame = scaledTime;
+            if (update || time != lastFrame) {
+                lastFrame = time;
 
                 MeshRenderer renderer = GetComponent<MeshRenderer>();
                 MeshFilter filter = GetComponent<MeshFilter>();
@@ -645,14 +642,14 @@ namespace Fla {
 
                 myMesh.subMeshCount = submeshes.Count;
                 int j = 0;
-                Material[] m = new Material[submeshes.Count];
+                Material[] materials = new Material[submeshes.Count];
                 foreach (SubMesh sm in submeshes) {
                     myMesh.SetIndices(sm.indices.ToArray(),MeshTopology.Triangles,j);
-                    m[j] = sm.material;
+                    materials[j] = sm.material;
                     j++;
                 }
 
-                renderer.materials = m;
+                renderer.materials = materials;
             }
         }
     }
