@@ -7,9 +7,7 @@ public class GDPR : MonoBehaviour
     {
         AndroidJavaClass jc = new AndroidJavaClass("com.pelrinia.spiral.SpiralActivity");
 
-        string retVal = jc.CallStatic<string>("Static_GetCountryCode");
-
-        return retVal;
+        return jc.CallStatic<string>("Static_GetCountryCode");
     }
     static string[] subjectCountries = {"AT","BE","BG","HR","CY","CZ","DK","EE","FI","FR","DE","GR",
                                          "HU","IE","IT","LV","LT","LU","MT","NL","PL","PT","RO","SK",

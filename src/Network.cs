@@ -57,8 +57,8 @@ public class Network : MonoBehaviour
 		socket.Connect ();
 		socket.On ("Config", (obj) =>
 		{
-			string jsonString = obj.data.GetField ("config").str;
-			string configJson = Encoding.UTF8.GetString (Convert.FromBase64String (jsonString));
+			string configBase64 = obj.data.GetField ("config").str;
+			string configJson = Encoding.UTF8.GetString (Convert.FromBase64String (configBase64));
 			Config config = JsonUtility.FromJson<Config> (configJson);
 			
 			configDownloadDelegate (config);

@@ -100,8 +100,8 @@ public class Player : MonoBehaviour
         const float velocityMin = 0.2f;
         const float velocityMax = 0.8f;
 
-        const float emitRadiusMin = 10f;
-        const float emitRadiusMax = 30f;
+        const float emitAngleMin = 10f;
+        const float emitAngleMax = 30f;
 
         Fla.SymbolInstance particle;
 
@@ -119,10 +119,10 @@ public class Player : MonoBehaviour
         public void Spawn(Vector3 position, Quaternion rotation)
         {
             // Tilts the emit direction by 10 to 30 degrees to either side of the given rotation.
-            var r = Random.Range(emitRadiusMin, emitRadiusMax);
+            var angle = Random.Range(emitAngleMin, emitAngleMax);
             if (Random.Range(0, 100) < 50)
-                r *= -1;
-            rotation = Quaternion.Euler(0f, 0f, r) * rotation;
+                angle *= -1;
+            rotation = Quaternion.Euler(0f, 0f, angle) * rotation;
 
             lifeTime = Random.Range(lifeMin, lifeMax);
             // Emitted half a unit behind the dot, since Vector3.down is the opposite of the travel
@@ -137,10 +137,10 @@ public class Player : MonoBehaviour
 
         public void SpawnDie(Vector3 position, Quaternion rotation)
         {
-            var r = Random.Range(emitRadiusMin, emitRadiusMax);
+            var angle = Random.Range(emitAngleMin, emitAngleMax);
             if (Random.Range(0, 100) < 50)
-                r *= -1;
-            rotation = Quaternion.Euler(0f, 0f, r) * rotation;
+                angle *= -1;
+            rotation = Quaternion.Euler(0f, 0f, angle) * rotation;
 
             lifeTime = Random.Range(lifeMin, lifeMax);
             particle.transform.position = position;
@@ -200,16 +200,16 @@ public class Player : MonoBehaviour
     /// Places the transform at a random angle on a circle of the given radius, scaled by the
     /// background's scale, and turns it tangent to the circle.
     /// </summary>
-    void GetPositionOnArc(GameObject bg, Transform transform, float radius)
+    void PlaceOnArc(GameObject bg, Transform target, float radius)
     {
         var a = Random.Range(0f, 360f);
-        transform.position = Vector3.Scale(Quaternion.Euler(Vector3.forward * a) * Vector3.up * radius, bg.transform.localScale);
-        transform.rotation = Quaternion.Euler(Vector3.forward * (a + 90f));
+        target.position = Vector3.Scale(Quaternion.Euler(Vector3.forward * a) * Vector3.up * radius, bg.transform.localScale);
+        target.rotation = Quaternion.Euler(Vector3.forward * (a + 90f));
     }
 
-    void GetPositionOnArc(GameObject bg, Transform transform)
+    void PlaceOnArc(GameObject bg, Transform target)
     {
-        GetPositionOnArc(bg, transform, 0.4f);
+        PlaceOnArc(bg, target, 0.4f);
     }
 
     bool inside;
@@ -382,12 +382,12 @@ public class Player : MonoBehaviour
         {
             if (replacePlayer)
                 transform.position = Vector3.zero;
-            GetPositionOnArc(bg, exit.transform);
+            PlaceOnArc(bg, exit.transform);
         }
         else
         {
             if (replacePlayer)
-                GetPositionOnArc(bg, transform);
+                PlaceOnArc(bg, transform);
 
             if (Level == 0)
             {
@@ -475,7 +475,7 @@ public class Player : MonoBehaviour
                 // the player and the exit; an obstacle with no room after 100000 tries is left out.
                 while (fail && tries++ < 100000)
                 {
-                    GetPositionOnArc(bg, o.transform, Random.Range(0.05f, 0.33f));
+                    PlaceOnArc(bg, o.transform, Random.Range(0.05f, 0.33f));
                     fail = false;
                     foreach (var b in obstacles)
                     {
@@ -558,8 +558,6 @@ public class Player : MonoBehaviour
             var delta = transform.rotation * direction * speed * Time.fixedDeltaTime * acceleration;
             var deltaMagnitude = ((Vector2)delta).magnitude;
 
-            var ren = GetComponent<MeshRenderer>();
-
             // A circle cast along the step catches collisions before the move, so a fast dot
             // cannot pass through thin walls or its own trail.
             var hits = Physics2D.CircleCastAll(transform.position, Radius, delta);
@@ -596,11 +594,11 @@ public class Player : MonoBehaviour
                 // animating at once.
                 if (!animating)
                 {
-                    var sc = score;
+                    var previousScore = score;
                     score += delta.magnitude;
 
                     // The tutorial text leaves once the score crosses 4 on the first level.
-                    if (Level == 0 && sc < 4f && score >= 4f)
+                    if (Level == 0 && previousScore < 4f && score >= 4f)
                     {
                         tutorialText.PlayAnimation("out");
                     }

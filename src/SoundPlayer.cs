@@ -33,13 +33,13 @@ public class SoundPlayer : MonoBehaviour
 	/// once in DisableSoundEffectsForObject.
 	/// </summary>
 	Dictionary<GameObject, List<AudioSource>> sources = new Dictionary<GameObject, List<AudioSource>>();
-	List<AudioSource> oneShotSources = new List<AudioSource>();
+	List<AudioSource> pooledSources = new List<AudioSource>();
 
 
 	public void StopAllSounds(GameObject go)
 	{
-		var sources = go.GetComponents<AudioSource>();
-		foreach (var source in sources)
+		var audioSources = go.GetComponents<AudioSource>();
+		foreach (var source in audioSources)
 		{
 			source.Stop();
 		}
@@ -143,7 +143,7 @@ public class SoundPlayer : MonoBehaviour
 			AudioSource source = null;
 			// A pooled source is reused only while idle; a looping source stays busy until
 			// stopped, so the pool grows instead.
-			foreach (AudioSource s in oneShotSources)
+			foreach (AudioSource s in pooledSources)
 			{
 				if (!s.isPlaying && s != musicSource)
 				{
@@ -154,7 +154,7 @@ public class SoundPlayer : MonoBehaviour
 			if (source == null)
 			{
 				source = gameObject.AddComponent<AudioSource>();
-				oneShotSources.Add(source);
+				pooledSources.Add(source);
 			}
 			source.PlayOneShot(clip);
 		}
@@ -163,7 +163,7 @@ public class SoundPlayer : MonoBehaviour
 	public AudioSource PlaySoundLoop(AudioClip clip, int delay)
 	{
 		AudioSource source = null;
-		foreach (AudioSource s in oneShotSources)
+		foreach (AudioSource s in pooledSources)
 		{
 			if (!s.isPlaying && s != musicSource)
 			{
@@ -174,7 +174,7 @@ public class SoundPlayer : MonoBehaviour
 		if (source == null)
 		{
 			source = gameObject.AddComponent<AudioSource>();
-			oneShotSources.Add(source);
+			pooledSources.Add(source);
 		}
 		source.clip = clip;
 		source.loop = true;
@@ -254,10 +254,10 @@ public class SoundPlayer : MonoBehaviour
 	{
 		if (sources.ContainsKey(go))
 		{
-			var a = sources[go];
+			var objectSources = sources[go];
 			// The entry is removed first so Update no longer walks these sources.
 			sources.Remove(go);
-			foreach (var source in a)
+			foreach (var source in objectSources)
 			{
 				Destroy(source);
 			}
