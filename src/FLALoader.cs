@@ -128,12 +128,12 @@ public class FLALoader : MonoBehaviour
     /// </summary>
     public Pair<Sprite, Atlas> FindSprite(string instancename, string cacheBitmap)
     {
-        string mipmap = GetMipmap(string.IsNullOrEmpty(cacheBitmap) ? instancename : cacheBitmap);
+        string spriteName = GetMipmap(string.IsNullOrEmpty(cacheBitmap) ? instancename : cacheBitmap);
 
-        if (mipmap == null)
+        if (spriteName == null)
             return null;
 
-        foreach (string key in new string[] { FLA + "_" + mipmap, fla + "_" + mipmap })
+        foreach (string key in new string[] { FLA + "_" + spriteName, fla + "_" + spriteName })
         {
             foreach (Atlas atlas in atlases)
             {

@@ -79,16 +79,16 @@ public class TrailRendererWith2DCollider : MonoBehaviour
         // The stretch within three radii of path behind the dot is left out, so the dot only hits
         // older trail.
         float length = 0f;
-        int count = points.Count - 1;
-        while (count > 0 && length < radius * 3f)
+        int lastIndex = points.Count - 1;
+        while (lastIndex > 0 && length < radius * 3f)
         {
-            length += (points[count] - points[count - 1]).magnitude;
-            count--;
+            length += (points[lastIndex] - points[lastIndex - 1]).magnitude;
+            lastIndex--;
         }
 
         edgeCollider.edgeRadius = radius;
-        edgeCollider.enabled = count >= 1;
+        edgeCollider.enabled = lastIndex >= 1;
         if (edgeCollider.enabled)
-            edgeCollider.points = points.GetRange(0, count + 1).ToArray();
+            edgeCollider.points = points.GetRange(0, lastIndex + 1).ToArray();
     }
 }

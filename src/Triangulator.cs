@@ -36,20 +36,20 @@ public class Triangulator
 			if ((count--) <= 0)
 				return indices.ToArray();
 			
-			int v_plus_one = v;
-			if (nv <= v_plus_one) v_plus_one = 0;    
-			v = v_plus_one + 1;
+			int u = v;
+			if (nv <= u) u = 0;    
+			v = u + 1;
 			if (nv <= v)
 				v = 0;
 			
-			int v_plus_two = v + 1;
-			if (nv <= v_plus_two)
-				v_plus_two = 0;
+			int w = v + 1;
+			if (nv <= w)
+				w = 0;
 			
-			if (Snip(v_plus_one, v, v_plus_two, nv, V)) {
-				int a = V[v_plus_one];
+			if (Snip(u, v, w, nv, V)) {
+				int a = V[u];
 				int b = V[v];
-				int c = V[v_plus_two];
+				int c = V[w];
 				indices.Add(a);
 				indices.Add(b);
 				indices.Add(c);

@@ -21,12 +21,12 @@ namespace Fla {
                 if (name == "size") {
                     size = float.Parse(value, CultureInfo.InvariantCulture);
                 } else if (name == "color") {
-                    uint rgb = uint.Parse(value.TrimStart('#'), NumberStyles.HexNumber);
+                    uint rgba = uint.Parse(value.TrimStart('#'), NumberStyles.HexNumber);
                     // Six digits give an opaque colour, eight carry the alpha last.
                     if (value.TrimStart('#').Length <= 6) {
-                        rgb = (rgb << 8) | 0xFF;
+                        rgba = (rgba << 8) | 0xFF;
                     }
-                    color = new Color(((rgb >> 24) & 0xFF) / 255f, ((rgb >> 16) & 0xFF) / 255f, ((rgb >> 8) & 0xFF) / 255f, (rgb & 0xFF) / 255f);
+                    color = new Color(((rgba >> 24) & 0xFF) / 255f, ((rgba >> 16) & 0xFF) / 255f, ((rgba >> 8) & 0xFF) / 255f, (rgba & 0xFF) / 255f);
                 }
             }
             return end + 2;
